@@ -1,0 +1,96 @@
+using ZalriLio.Shared.Utils.SmartAssembly;
+using ZalriLio.SharedSSMS.Interface;
+using System;
+
+namespace ZalriLio.SharedSSMS
+{
+	public class ConnectionProperties : IConnectionProperties, IEquatable<IConnectionProperties>
+	{
+		public ConnectionProperties()
+		{
+			// The default server type comes from the implementation, so constructing one starts
+			// the factory.
+			ServerType = ConnectionManager.DefaultServerTypeGuid;
+		}
+
+		[DoNotCaptureVariables]
+		public ConnectionProperties(IConnectionProperties source)
+		{
+			ServerName      = source.ServerName;
+			DatabaseName    = source.DatabaseName;
+			IntegratedSecurity = source.IntegratedSecurity;
+			UserName        = source.UserName;
+			Password        = source.Password;
+			ApplicationName = source.ApplicationName;
+			ServerType = source.ServerType;
+		}
+
+		[DoNotCaptureVariables]
+		public override int GetHashCode()
+		{
+			// Avoid use of Guid.GetHashCode(), as the current implementation can crash SSMS if called early in process initialization.
+			if (IntegratedSecurity)
+			{
+				return ServerName.GetHashCode() ^ DatabaseName.GetHashCode() ^ IntegratedSecurity.GetHashCode();
+			}
+
+			return ServerName.GetHashCode() ^ DatabaseName.GetHashCode() ^ IntegratedSecurity.GetHashCode() ^ UserName.GetHashCode() ^ Password.GetHashCode();
+		}
+
+		public bool Equals(IConnectionProperties other)
+		{
+			// Equality is decided by hash codes alone, so two different connections whose hashes
+			// collide compare equal. InvalidConnection has null names, so hashing it throws.
+			return GetHashCode() == other.GetHashCode();
+		}
+
+		public string ServerName
+		{
+			[DoNotCaptureVariables]
+			get;
+			[DoNotCaptureVariables]
+			set;
+		}
+
+		public string DatabaseName
+		{
+			[DoNotCaptureVariables]
+			get;
+			[DoNotCaptureVariables]
+			set;
+		}
+
+		public bool IntegratedSecurity { get; set; }
+
+		public string UserName
+		{
+			[DoNotCaptureVariables]
+			get;
+			[DoNotCaptureVariables]
+			set;
+		}
+
+		public string Password
+		{
+			[DoNotCaptureVariables]
+			get;
+			[DoNotCaptureVariables]
+			set;
+		}
+
+		public string ApplicationName { get; set; }
+		public Guid ServerType { get; set; }
+
+		[DoNotCaptureVariables]
+		public override string ToString()
+		{
+			return String.Format("Server: {0} Database: {1} IntegratedSecurity: {2}", ServerName, DatabaseName, IntegratedSecurity);
+		}
+
+		/// <summary>
+		/// Server and database names are null here, so IsValid reports false for it.
+		/// </summary>
+		public static readonly ConnectionProperties InvalidConnection = new ConnectionProperties();
+
+	}
+}

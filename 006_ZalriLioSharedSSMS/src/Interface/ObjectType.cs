@@ -1,0 +1,46 @@
+namespace ZalriLio.SharedSSMS.Interface
+{
+    /// <summary>
+    /// Mapped to SMO ObjectType
+    /// </summary>
+    public enum ObjectType
+    {
+        /// <summary>
+        /// The names follow SMO ObjectType. An underscore separates a general kind from its
+        /// subtype.
+        /// </summary>
+        Assembly,
+        AsymmetricKey,
+        Certificate,
+        Contract,
+        DdlTrigger,
+        Default,
+        EventNotification,
+        FullTextCatalog,
+        FullTextStoplist,
+        Function_Aggregate,
+        Function_UserDefinedFunction_Table,
+        Function_UserDefinedFunction_Scalar,
+        MessageType,
+        PartitionFunction,
+        PartitionScheme,
+        Queue,
+        Role_ApplicationRole,
+        Role_Role,
+        Route,
+        Rule,
+        Schema,
+        Service,
+        ServiceBinding,
+        StoredProcedure,
+        SymmetricKey,
+        Synonym,
+        Table,
+        User,
+        UserDefinedType_UserDefinedDataType,
+        UserDefinedType_UserDefinedTableType,
+        UserDefinedType_UserDefinedType,
+        View,
+        XmlSchemaCollection
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using ZalriLio.Shared.Utils.SmartAssembly;
+
+namespace ZalriLio.SharedSSMS.ObjectExplorer
+{
+	public class ObjectName : DatabaseName
+	{
+		public string Schema { get; set; }
+		public string Object { get; set; }
+		public long ID { get; set; }
+
+	    private SysObjectType _type;
+		public SysObjectType Type
+		{
+		    get { return _type; }
+            // Setting the type to SystemTable also sets IsSystemObject, but other types never
+            // clear it, so a flag set earlier stays true.
+            set {
+                _type = value;
+                if(_type == SysObjectType.SystemTable)
+                    IsSystemObject = true;
+            }
+		}
+
+		public bool IsSystemObject { get; set; }
+
+		public ObjectName(string objName)
+		{
+			Object = objName;
+		}
+
+		[DoNotCaptureVariables]
+		public ObjectName(string server, string database, string schema, string obj, long id, SysObjectType type)
+			: this(obj)
+		{
+			Server = server;
+			Database = database;
+			Schema = schema;
+			ID = id;
+			// Assigned through the property so that the SystemTable rule above applies.
+			Type = type;
+		}
+
+		[DoNotCaptureVariables]
+		public override string ToString()
+		{
+		    return string.Format("[{1}].[{2}].[{3}]", new Object[] { Server, Database, Schema, Object });
+		}
+
+		public override int GetHashCode()
+		{
+			return Server.GetHashCode() ^ Database.GetHashCode() ^ Schema.GetHashCode() ^ Object.GetHashCode() ^ ((int)ID) ^ ((int)Type);
+		}
+
+		public override bool Equals(object obj)
+		{
+		    return (GetHashCode() == obj.GetHashCode());
+		}
+	}
+}
