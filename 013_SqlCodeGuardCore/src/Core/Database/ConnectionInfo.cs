@@ -14,6 +14,19 @@ namespace SqlCodeGuard.Addin
         public string UserName;
         public string UserPassword;
         public bool UseTrusted;
+        public string Schema;
+        public string ObjectName;
+
+        public void Assign(ConnectionInfo info)
+        {
+            ServerName = info.ServerName;
+            DatabaseName = info.DatabaseName;
+            UserName = info.UserName;
+            UserPassword = info.UserPassword;
+            UseTrusted = info.UseTrusted;
+            Schema = info.Schema;
+            ObjectName = info.ObjectName;
+        }
     }
 
 }
