@@ -12,12 +12,15 @@ namespace SqlCodeGuard.Core
     internal abstract class IssueProcessor
     {
         public readonly string Code;
-        private readonly HashSet<string> allowed;
+        private readonly List<string> allowed;
 
-        protected IssueProcessor(string code, IEnumerable<string> allowedNames)
+        /// <summary>
+        /// The allowed list is the settings' own, read at each check, so edits to it apply at once.
+        /// </summary>
+        protected IssueProcessor(string code, List<string> allowedNames)
         {
             Code = code;
-            allowed = new HashSet<string>((allowedNames ?? new string[0]).Select(n => n.Trim()), StringComparer.OrdinalIgnoreCase);
+            allowed = allowedNames;
         }
 
         public abstract void Check(XDocument document, List<Issue> issues);
@@ -27,7 +30,7 @@ namespace SqlCodeGuard.Core
         /// </summary>
         protected bool Allowed(params string[] names)
         {
-            return names.Any(n => n != null && allowed.Contains(n));
+            return names.Any(n => allowed.Any(a => a.Trim().Equals(n, StringComparison.OrdinalIgnoreCase)));
         }
 
         protected Issue Report(XNode node, List<Issue> issues, string message)
@@ -95,7 +98,7 @@ namespace SqlCodeGuard.Core
     {
         private readonly string statement;
 
-        public NoWhereProcessor(string code, IEnumerable<string> allowedTables, string statement)
+        public NoWhereProcessor(string code, List<string> allowedTables, string statement)
             : base(code, allowedTables)
         {
             this.statement = statement;
