@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EnvDTE80;
-using ZalriLio.SharedSSMS.Localization;
 using ZalriLio.SharedSSMS.ObjectExplorer;
 using ZalriLio.SharedSSMS.Util;
 using ZalriLio.Shared.Utils.SmartAssembly;

@@ -44,7 +44,7 @@ namespace ZalriLio.SharedSSMS.ObjectExplorer
 		[DoNotCaptureVariables]
 		public override string ToString()
 		{
-		    return string.Format("[{1}].[{2}].[{3}]", new Object[] { Server, Database, Schema, Object });
+		    return string.Format("[{0}].[{1}].[{2}].[{3}]", new Object[] { Server, Database, Schema, Object });
 		}
 
 		public override int GetHashCode()

@@ -213,7 +213,7 @@ namespace ZalriLio.SharedSSMS.Util
         /// <param name="instance">The instance of the object.</param>
         /// <param name="field">The name of the field.</param>
         /// <returns>The current value of field.</returns>
-        public static TValue GetFieldValue<TInstance, TValue>(TInstance instance, string field)
+        public static TValue GetFieldValue<TInstance, TValue>(this TInstance instance, string field)
         {
             FieldInfo fieldInfo = GetFieldInfo(instance, field);
 
@@ -354,7 +354,7 @@ namespace ZalriLio.SharedSSMS.Util
         /// <param name="instance">The instance of the object.</param>
         /// <param name="property">The name of the property.</param>
         /// <returns>property value.</returns>
-        public static TValue GetPropertyValue<TInstance, TValue>(TInstance instance, string property)
+        public static TValue GetPropertyValue<TInstance, TValue>(this TInstance instance, string property)
         {
             PropertyInfo propertyInfo = GetPropertyInfo(instance, property);
             // The empty index array means only non-indexed properties can be read this way.

@@ -1,6 +1,6 @@
 using System;
 
-namespace SmartAssembly.Attributes
+namespace ZalriLio.Shared.Utils.SmartAssembly
 {
     /// <summary>
     /// Marker attribute for the build tool; it has no runtime behaviour here.
@@ -12,7 +12,10 @@ namespace SmartAssembly.Attributes
         {
         }
     }
+}
 
+namespace SmartAssembly.Attributes
+{
     // excludes all members in type from variable capturing
     // when -cv switch is specified
     [DoNotObfuscate, DoNotPrune, AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct, Inherited = true)]

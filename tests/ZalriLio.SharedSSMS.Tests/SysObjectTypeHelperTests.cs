@@ -1,0 +1,44 @@
+using System;
+using System.Linq;
+using Xunit;
+using ZalriLio.SharedSSMS.ObjectExplorer;
+
+namespace ZalriLio.SharedSSMS.Tests
+{
+    public class SysObjectTypeHelperTests
+    {
+        private static readonly SysObjectType[] s_AllTypes = Enum.GetValues(typeof(SysObjectType)).Cast<SysObjectType>().ToArray();
+
+        [Theory]
+        [InlineData(" u", SysObjectType.UserTable)]
+        [InlineData("ZZ", SysObjectType.Unknown)]
+        public void Parse_TrimsAndIgnoresCase_UnknownCodesGiveUnknown(string code, SysObjectType expected)
+        {
+            Assert.Equal(expected, SysObjectTypeHelper.Parse(code));
+        }
+
+        [Fact]
+        public void Parse_ReadsBackEveryTypeCode()
+        {
+            foreach (var type in s_AllTypes.Where(t => t != SysObjectType.Unknown))
+                Assert.Equal(type, SysObjectTypeHelper.Parse(SysObjectTypeHelper.GetSqlTypeString(type)));
+        }
+
+        [Theory]
+        [InlineData(SysObjectType.InlineTableValueFunction, GeneralSysObjectType.Function)]
+        [InlineData(SysObjectType.Rule, GeneralSysObjectType.Constraint)]
+        [InlineData(SysObjectType.TableType, GeneralSysObjectType.Other)]
+        public void GeneralType_FoldsIntoCategories(SysObjectType type, GeneralSysObjectType expected)
+        {
+            Assert.Equal(expected, SysObjectTypeHelper.GeneralType(type));
+        }
+
+        [Fact]
+        public void GeneralType_ClassifiesEveryType()
+        {
+            foreach (var type in s_AllTypes)
+                SysObjectTypeHelper.GeneralType(type);
+            Assert.Throws<ArgumentOutOfRangeException>(() => SysObjectTypeHelper.GeneralType((SysObjectType)(-1)));
+        }
+    }
+}
