@@ -68,7 +68,13 @@ namespace SqlServerStandIn
             {
                 foreach (var client in clients)
                 {
-                    client.Client.Shutdown(SocketShutdown.Both);
+                    try
+                    {
+                        client.Client?.Shutdown(SocketShutdown.Both); // wakes the session's blocked read
+                    }
+                    catch (SocketException)
+                    {
+                    }
                     client.Close();
                 }
                 clients.Clear();
