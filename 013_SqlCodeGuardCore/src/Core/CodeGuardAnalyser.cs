@@ -99,10 +99,16 @@ namespace SqlCodeGuard.Core
         {
             XDocument document = new Parser.SqlServerParser.SqlServerParser { TabSize = TabSize }.ParseDocument(script, 0);
             unparsed = document.Unparsed;
-            complexity = 1;
-            foreach (string name in new[] { "if_statement", "while_statement", "searched_when_clause", "simple_when_clause", "try_catch_statement" })
-                complexity += document.GetAllNodesByName(name).Count();
+            complexity = Complexity(document);
             statementCount = Count(document, n => n.Fragment is TSqlStatement);
+        }
+
+        internal static int Complexity(XNode node)
+        {
+            int complexity = 1;
+            foreach (string name in new[] { "if_statement", "while_statement", "searched_when_clause", "simple_when_clause", "try_catch_statement" })
+                complexity += node.GetAllNodesByName(name).Count();
+            return complexity;
         }
 
         private static int Count(XNode node, Func<XNode, bool> predicate)
