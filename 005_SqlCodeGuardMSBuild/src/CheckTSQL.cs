@@ -37,7 +37,7 @@ namespace SqlCodeGuard.MSBuild
                 codeGuard.ExcludeIssue(ExcludeIssues);
                 // Only WARNING-severity problems are logged further down, so this type is forced
                 // to that severity to make it reach the build log.
-                codeGuard.SetIssueSeverity("CGUNP", SqlCodeGuardAPI.IssueSeverityEnum.WARNING);
+                codeGuard.SetIssueSeverity("CGUNP", SqlCodeGuardAPI.IssueSeverityEnum.Warning);
 
                 if (!string.IsNullOrEmpty(OutFile))
                 {
@@ -64,7 +64,7 @@ namespace SqlCodeGuard.MSBuild
                             outStream.WriteLine("\t\t<issue code=\"{0}\" text=\"{1}\" message=\"{2}\" column=\"{3}\" line=\"{4}\"/>", issue.ErrorCode, issue.ErrorText, issue.ErrorMessage, issue.Column, issue.Line);
 
                         SqlCodeGuardAPI.IssueSeverityEnum sev = codeGuard.GetIssueSeverity(issue.ErrorCode);
-                        if (sev == SqlCodeGuardAPI.IssueSeverityEnum.WARNING)
+                        if (sev == SqlCodeGuardAPI.IssueSeverityEnum.Warning)
                         {
                             BuildEngine.LogWarningEvent(new Microsoft.Build.Framework.BuildWarningEventArgs("", issue.ErrorCode, file, issue.Line, issue.Column, issue.SOURCE_END_LINE, issue.SOURCE_END_COLUMN, issue.ErrorDescription, "", ""));
                             iWarns++;

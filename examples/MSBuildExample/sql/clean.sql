@@ -1,0 +1,3 @@
+CREATE PROCEDURE dbo.GetOrder @id int
+AS
+	SELECT * FROM dbo.Orders WHERE OrderId = @id

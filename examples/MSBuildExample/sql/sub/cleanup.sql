@@ -1,0 +1,9 @@
+CREATE PROCEDURE dbo.Cleanup
+AS
+BEGIN
+	DECLARE @done TABLE (id int)
+	DELETE FROM dbo.Orders
+	UPDATE dbo.Customers SET Active = 0
+END
+GO
+SELECT FROM WHERE
