@@ -17,7 +17,7 @@ namespace SqlCodeGuard.Core
             Text = string.IsNullOrEmpty(label) ? Constants.SQLCODEGUARD_MESSAGEBOX_TITLE : label;
             ShowInTaskbar = showInTaskbar;
             StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(640, 320);
+            ClientSize = new Size(740, 320);
             MinimizeBox = false;
             MaximizeBox = false;
 
@@ -26,15 +26,18 @@ namespace SqlCodeGuard.Core
             list.CheckBoxes = true;
             list.FullRowSelect = true;
             list.Columns.Add("Code", 70);
-            list.Columns.Add("Issue", 400);
+            list.Columns.Add("Issue", 380);
             list.Columns.Add("Category", 120);
+            list.Columns.Add("Severity", 80);
             foreach (var description in SqlIssues.IssueList.Values)
             {
                 IssueSeverityEnum severity;
-                var item = new ListViewItem(new[] { description.Code, description.Title, description.Category }) { Name = description.Code, ToolTipText = description.Description };
+                var item = new ListViewItem(new[] { description.Code, description.Title, description.Category, string.Empty }) { Name = description.Code, ToolTipText = description.Description };
                 item.Checked = !settings.IssueSettings.TryGetValue(description.Code, out severity) || severity != IssueSeverityEnum.Ignore;
+                item.SubItems[3].Text = (item.Checked ? IssueSeverityEnum.Warning : IssueSeverityEnum.Ignore).ToString();
                 list.Items.Add(item);
             }
+            list.ItemChecked += (sender, e) => e.Item.SubItems[3].Text = (e.Item.Checked ? IssueSeverityEnum.Warning : IssueSeverityEnum.Ignore).ToString();
 
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Width = 80 };
             var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Width = 80 };
