@@ -212,7 +212,7 @@ namespace SqlCodeGuard.Addin.VS2010
                     // time. The finally block resumes it even if GetIssues throws.
                     Errors.SuspendRefresh();
 
-                    foreach (Issue issue in GetAnalyser().GetIssues(code, ref impact))
+                    foreach (Issue issue in GetAnalyser().GetIssues(code, out impact))
                     {
                         Microsoft.VisualStudio.Shell.Task t = new Microsoft.VisualStudio.Shell.Task();
                         t.Category = TaskCategory.BuildCompile;
