@@ -81,7 +81,8 @@ namespace HostStandIn
         public override IMessage Invoke(IMessage msg)
         {
             IMethodCallMessage call = (IMethodCallMessage)msg;
-            object[] args = call.Args.Select(ComObject.Unwrap).ToArray();
+            // Type.Missing (an argument left out, as COM callers pass it) reaches the host object as null.
+            object[] args = call.Args.Select(a => a == Type.Missing ? null : ComObject.Unwrap(a)).ToArray();
             try
             {
                 MethodInfo method = Find(call);

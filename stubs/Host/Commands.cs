@@ -13,7 +13,7 @@ using Microsoft.VisualStudio.CommandBars;
 namespace HostStandIn
 {
     /// <summary>The host's named commands (DTE.Commands).</summary>
-    internal sealed class CommandsObject : ComObject
+    internal sealed partial class CommandsObject : ComObject
     {
         private readonly Host host;
 
@@ -30,10 +30,10 @@ namespace HostStandIn
             return List.FirstOrDefault(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>A command by name or by 1-based position.</summary>
+        /// <summary>A command by name, by Guid and ID, or by 1-based position.</summary>
         public CommandObject Item(object index, int id)
         {
-            CommandObject command = index is string ? Find((string)index) : List.ElementAtOrDefault(Convert.ToInt32(index) - 1);
+            CommandObject command = index is string ? Find((string)index) ?? Find((string)index, id) : List.ElementAtOrDefault(Convert.ToInt32(index) - 1);
             if (command == null)
             {
                 throw new ArgumentException(string.Format("There is no command {0}.", index));
@@ -61,7 +61,7 @@ namespace HostStandIn
     }
 
     /// <summary>One command: an add-in's, or one of the host's own (Run set).</summary>
-    internal sealed class CommandObject : ComObject
+    internal sealed partial class CommandObject : ComObject
     {
         private readonly Host host;
 
@@ -109,7 +109,7 @@ namespace HostStandIn
     }
 
     /// <summary>The host's named bars (DTE.CommandBars): "MenuBar" and the bars of its menus.</summary>
-    internal sealed class CommandBarsObject : ComObject
+    internal sealed partial class CommandBarsObject : ComObject
     {
         internal readonly List<CommandBarObject> All = new List<CommandBarObject>();
 
@@ -130,7 +130,7 @@ namespace HostStandIn
     }
 
     /// <summary>A bar: the menu bar, or the items of one menu.</summary>
-    internal sealed class CommandBarObject : ComObject
+    internal sealed partial class CommandBarObject : ComObject
     {
         internal CommandBarObject(Host host, string name)
             : base(typeof(CommandBar))
@@ -140,13 +140,13 @@ namespace HostStandIn
             host.Bars.All.Add(this);
         }
 
-        public string Name { get; private set; }
+        public string Name { get; set; }
 
         public CommandBarControlsObject Controls { get; private set; }
     }
 
     /// <summary>The controls of a bar, in order.</summary>
-    internal sealed class CommandBarControlsObject : ComObject
+    internal sealed partial class CommandBarControlsObject : ComObject
     {
         private readonly Host host;
 
@@ -189,7 +189,7 @@ namespace HostStandIn
     }
 
     /// <summary>A button that runs a command, or a popup that opens a bar.</summary>
-    internal sealed class CommandBarControlObject : ComObject
+    internal sealed partial class CommandBarControlObject : ComObject
     {
         private readonly Host host;
 
@@ -204,7 +204,7 @@ namespace HostStandIn
 
         internal readonly CommandObject Command;
 
-        public string Caption { get; private set; }
+        public string Caption { get; set; }
 
         /// <summary>The bar a popup opens.</summary>
         public CommandBarObject CommandBar { get; private set; }

@@ -43,7 +43,7 @@ namespace HostStandIn
         internal readonly Dictionary<string, PropertiesObject> PropertyPages = new Dictionary<string, PropertiesObject>();
         internal DocumentObject ActiveDocumentObject;
 
-        /// <summary>Creates the host with its menu bar (File with New File, Tools) and makes it SSMS's service provider.</summary>
+        /// <summary>Creates the host with its menu bar (File with New File, Tools), the editor's context menu, and makes it SSMS's service provider.</summary>
         public Host()
         {
             TabSize = 4;
@@ -58,6 +58,7 @@ namespace HostStandIn
             {
                 menuBar.Controls.List.Add(new CommandBarControlObject(this, menu, null, new CommandBarObject(this, menu)));
             }
+            new CommandBarObject(this, "SQL Files Editor Context");
             CommandObject newFile = new CommandObject(this, "File.NewFile", "New File", null,
                 vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled);
             newFile.Run = () => NewDocument(string.Empty, null);

@@ -10,7 +10,7 @@ using System.Windows.Forms;
 namespace HostStandIn
 {
     /// <summary>The host's main window.</summary>
-    internal sealed class MainForm : Form
+    internal sealed partial class MainForm : Form
     {
         private readonly Host host;
         private readonly MenuStrip menu = new MenuStrip();
@@ -33,6 +33,8 @@ namespace HostStandIn
             Controls.Add(menu);
             Controls.Add(status);
             MainMenuStrip = menu;
+            KeyPreview = true;
+            KeyDown += RunBoundCommand;
             documents.SelectedIndexChanged += delegate
             {
                 DocumentObject document = pages.FirstOrDefault(p => p.Value == documents.SelectedTab).Key;
@@ -69,6 +71,8 @@ namespace HostStandIn
                 }
                 menu.Items.Add(item);
             }
+            BuildToolBars();
+            BuildEditorMenu();
         }
 
         internal void ShowStatus()
@@ -95,6 +99,7 @@ namespace HostStandIn
                 Dock = DockStyle.Fill,
                 Font = new Font(FontFamily.GenericMonospace, 10)
             };
+            view.ContextMenuStrip = editorMenu;
             TabPage page = new TabPage(document.Name);
             page.Controls.Add(view);
             pages[document] = page;
