@@ -99,7 +99,7 @@ namespace HostStandIn
                 Dock = DockStyle.Fill,
                 Font = new Font(FontFamily.GenericMonospace, 10)
             };
-            view.ContextMenuStrip = editorMenu;
+            UseEditorMenu(view);
             TabPage page = new TabPage(document.Name);
             page.Controls.Add(view);
             pages[document] = page;

@@ -151,6 +151,13 @@ namespace HostStandIn
             editorMenu.Items.AddRange(MenuItems(host.Bars.get_Item("SQL Files Editor Context")));
         }
 
+        /// <summary>The view shows the editor's context menu instead of the text box's own.</summary>
+        private void UseEditorMenu(TextBox view)
+        {
+            view.ContextMenu = null;
+            view.ContextMenuStrip = editorMenu;
+        }
+
         private static ToolStripItem[] MenuItems(CommandBarObject bar)
         {
             return bar.Controls.List.Select(control =>
