@@ -163,13 +163,13 @@ namespace ZalriLio.SharedSSMS.VersionSpecific {
 				case Microsoft.SqlServer.Management.Common.ConnectionType.Sql:
 					return SqlServerType.ServerType;
 
-				case Microsoft.SqlServer.Management.Common.ConnectionType.SqlCe:
+				case Microsoft.SqlServer.Management.Common.ConnectionType.SqlCE:
 					return SqlServerCeType.ServerType;
 
 				case Microsoft.SqlServer.Management.Common.ConnectionType.Olap:
 					return OlapServerType.ServerType;
 
-				case Microsoft.SqlServer.Management.Common.ConnectionType.RSPreview:
+				case Microsoft.SqlServer.Management.Common.ConnectionType.ReportServer:
 					return RSType.ServerType;
 
 				default:

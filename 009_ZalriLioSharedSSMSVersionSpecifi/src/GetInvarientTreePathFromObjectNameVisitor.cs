@@ -41,7 +41,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                 case SysObjectType.DefaultConstraint:
                 case SysObjectType.ForeignKeyConstraint:
                 case SysObjectType.PrimaryKeyConstraint:
-                case SysObjectType.UniqueKeyConstraint:
+                case SysObjectType.UniqueConstraint:
                 case SysObjectType.Trigger:
                     // Only constraints and triggers hang under a parent object, so only they get a
                     // parent lookup; every other type returns null and is placed directly under
@@ -163,7 +163,7 @@ WHERE   childObjects.name = @object AND childSchemas.name = @schema";
                     case SysObjectType.DefaultConstraint:
                     case SysObjectType.ForeignKeyConstraint:
                     case SysObjectType.PrimaryKeyConstraint:
-                    case SysObjectType.UniqueKeyConstraint:
+                    case SysObjectType.UniqueConstraint:
                         sb.Append("Constraints/");
                         break;
                 }
@@ -189,7 +189,7 @@ WHERE   childObjects.name = @object AND childSchemas.name = @schema";
                         sb.Append("SystemTables/");
                     break;
 
-                case SysObjectType.UserView:
+                case SysObjectType.View:
                     sb.Append("Views/");
                     if (name.IsSystemObject)
                         sb.Append("SystemViews/");
@@ -215,13 +215,12 @@ WHERE   childObjects.name = @object AND childSchemas.name = @schema";
                     sb.Append("UserProgrammability/UsrDbFunctions/Table-valuedFunctions/");
                     break;
 
-                case SysObjectType.TableValuedDatabaseTrigger:
                 // Reached only when no parent was found, such as a database-level trigger.
                 case SysObjectType.Trigger:
                     sb.Append("UserProgrammability/DatabaseTriggers/");
                     break;
 
-                case SysObjectType.UserDefinedTableType:
+                case SysObjectType.TableType:
                     sb.Append("UserProgrammability/Types/UserDefinedTableTypes/");
                     break;
 

@@ -138,7 +138,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
         /// <returns>the applicable menu items</returns>
         public T[] GetMenuItems()
         {
-            IObjectExplorerNode oeNode = ObjectExplorer.ObjectExplorer.ObjectExplorerSelection;
+            IObjectExplorerNode oeNode = SharedSSMS.ObjectExplorer.ObjectExplorer.ObjectExplorerSelection;
             var menuItems = GetApplicableMenuItems(oeNode);
 
             // An empty array, rather than a pair of separators, means AddToMenuIfNeeded skips

@@ -25,19 +25,19 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
         /// </summary>
         private static readonly Dictionary<string, FolderType> s_FolderTypes = new Dictionary<string, FolderType>
                                                                   {
-                                                                      { "UserTables", FolderType.UserTable },
-                                                                      { "SystemTables", FolderType.SystemTable },
-                                                                      { "Views", FolderType.View },
-                                                                      { "SystemViews", FolderType.SystemView },
+                                                                      { "UserTables", FolderType.Tables },
+                                                                      { "SystemTables", FolderType.SystemTables },
+                                                                      { "Views", FolderType.Views },
+                                                                      { "SystemViews", FolderType.SystemViews },
                                                                       { "Synonyms", FolderType.Synonyms },
-                                                                      { "UserProgrammability", FolderType.UserProgrammability },
+                                                                      { "UserProgrammability", FolderType.Programmability },
                                                                       { "ServiceBroker", FolderType.ServiceBroker },
                                                                       { "StorageNew", FolderType.Storage },
                                                                       { "Storage10", FolderType.Storage },
-                                                                      { "DatabaseSecurity", FolderType.DatabaseSecurity },
+                                                                      { "DatabaseSecurity", FolderType.Security },
                                                                       { "StoredProcedures", FolderType.StoredProcedures },
                                                                       { "SystemStoredProcedures", FolderType.SystemStoredProcedures },
-                                                                      { "UsrDbFunctions", FolderType.FunctionsScalar },
+                                                                      { "UsrDbFunctions", FolderType.Functions },
                                                                       { "DatabaseTriggers", FolderType.DatabaseTriggers },
                                                                       { "Assemblies", FolderType.Assemblies },
                                                                       { "Types", FolderType.Types },
@@ -51,7 +51,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                                                                       { "Queues", FolderType.Queues },
                                                                       { "Services", FolderType.Services },
                                                                       { "Routes", FolderType.Routes },
-                                                                      { "SystemDatabases8090", FolderType.SystemDatabaseFolder },
+                                                                      { "SystemDatabases8090", FolderType.SystemDatabases },
                                                                       { "ApplicationRoles", FolderType.ApplicationRoles },
                                                                       { "DatabaseRoles", FolderType.DatabaseRoles },
                                                                       { "Triggers", FolderType.Triggers },
@@ -76,27 +76,27 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                                                             {"DdlTrigger", ObjectType.DdlTrigger},
                                                             {"Default", ObjectType.Default},
                                                             {"FullTextCatalog", ObjectType.FullTextCatalog},
-                                                            {"FullTextStopList", ObjectType.FullTextStopList},
-                                                            {"UserDefinedAggregate", ObjectType.Aggregate},
+                                                            {"FullTextStopList", ObjectType.FullTextStoplist},
+                                                            {"UserDefinedAggregate", ObjectType.Function_Aggregate},
                                                             {"MessageType", ObjectType.MessageType},
                                                             {"PartitionFunction", ObjectType.PartitionFunction},
                                                             {"PartitionScheme", ObjectType.PartitionScheme},
-                                                            {"ServiceQueue", ObjectType.ServiceQueue},
-                                                            {"ApplicationRole", ObjectType.ApplicationRole},
-                                                            {"Role", ObjectType.Role},
-                                                            {"ServiceRoute", ObjectType.ServiceRoute},
+                                                            {"ServiceQueue", ObjectType.Queue},
+                                                            {"ApplicationRole", ObjectType.Role_ApplicationRole},
+                                                            {"Role", ObjectType.Role_Role},
+                                                            {"ServiceRoute", ObjectType.Route},
                                                             {"Rule", ObjectType.Rule},
                                                             {"Schema", ObjectType.Schema},
                                                             {"BrokerService", ObjectType.Service},
-                                                            {"RemoteServiceBinding", ObjectType.RemoteServiceBinding},
+                                                            {"RemoteServiceBinding", ObjectType.ServiceBinding},
                                                             {"StoredProcedure", ObjectType.StoredProcedure},
                                                             {"SymmetricKey", ObjectType.SymmetricKey},
                                                             {"Synonym", ObjectType.Synonym},
                                                             {"Table", ObjectType.Table},
                                                             {"User", ObjectType.User},
-                                                            {"UserDefinedDataType", ObjectType.UserDefinedDataType},
-                                                            {"UserDefinedTableType", ObjectType.UserDefinedTableType},
-                                                            {"UserDefinedType", ObjectType.UserDefinedType},
+                                                            {"UserDefinedDataType", ObjectType.UserDefinedType_UserDefinedDataType},
+                                                            {"UserDefinedTableType", ObjectType.UserDefinedType_UserDefinedTableType},
+                                                            {"UserDefinedType", ObjectType.UserDefinedType_UserDefinedType},
                                                             {"View", ObjectType.View},
                                                             {"XmlSchemaCollection", ObjectType.XmlSchemaCollection}
                                                                                 };
@@ -419,25 +419,25 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
         }
 
         /// <summary>
-        /// Null, empty or unknown unique names all map to FolderType.None, so callers never see a
+        /// Null, empty or unknown unique names all map to FolderType.Unknown, so callers never see a
         /// missing key.
         /// </summary>
         protected virtual FolderType GetFolderType(string folderUniqueName)
         {
             if (string.IsNullOrEmpty(folderUniqueName))
-                return FolderType.None;
+                return FolderType.Unknown;
 
             if (s_FolderTypes.ContainsKey(folderUniqueName))
                 return s_FolderTypes[folderUniqueName];
 
-            return FolderType.None;
+            return FolderType.Unknown;
         }
 
         private bool IsSystemFolder(FolderType folderType)
         {
-            return folderType == FolderType.SystemDatabaseFolder ||
-                   folderType == FolderType.SystemTable ||
-                   folderType == FolderType.SystemView ||
+            return folderType == FolderType.SystemDatabases ||
+                   folderType == FolderType.SystemTables ||
+                   folderType == FolderType.SystemViews ||
                    folderType == FolderType.SystemStoredProcedures;
         }
 
@@ -514,11 +514,11 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                 switch (functionType)
                 {
                     case 1:
-                        objectType = ObjectType.TableValuedFunction;
+                        objectType = ObjectType.Function_UserDefinedFunction_Table;
                         return true;
                     case 2:
                     case 3:
-                        objectType = ObjectType.ScalarValuedFunction;
+                        objectType = ObjectType.Function_UserDefinedFunction_Scalar;
                         return true;
                     default:
                         throw new ArgumentOutOfRangeException("info", functionType, "Didn't understand function type");

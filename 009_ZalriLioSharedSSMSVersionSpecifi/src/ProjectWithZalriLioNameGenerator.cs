@@ -57,19 +57,19 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 
             switch (m_NameGenerationStrategy)
             {
-                case NameGenerationStrategy.Auto:
+                case NameGenerationStrategy.DeferToSsms:
                     return m_Wrapped.GenerateUniqueItemName(itemidLoc, pszExt, pszSuggestedRoot, out pbstrItemName);
 
                 // The name is built with no uniqueness check, so it can equal the name of an
                 // earlier window. For example, root "Script" with extension ".sql" gives
                 // "Script.sql".
-                case NameGenerationStrategy.OverridePrevious:
+                case NameGenerationStrategy.Provided:
                     pbstrItemName = pszSuggestedRoot + pszExt;
                     return 0;
 
                 // The extension is dropped, so the bare root is used and duplicate names across
                 // open windows are allowed.
-                case NameGenerationStrategy.ZalriLioOnly:
+                case NameGenerationStrategy.SuppressSsms:
                     pbstrItemName = pszSuggestedRoot;
                     return 0;
 
@@ -93,7 +93,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                 CheckDisposed();
                 // This wrapper owns the wrapped COM object and releases it on dispose, so the
                 // wrapped project must not be used afterwards.
-                Marshal.ReleaseComObject(m_Wrapped);
+                if (Marshal.IsComObject(m_Wrapped)) Marshal.ReleaseComObject(m_Wrapped);
             }
             base.Dispose(disposing);
         }

@@ -14,6 +14,7 @@ using ZalriLio.Shared.Utils;
 using ZalriLio.SharedSSMS.Interface;
 using ZalriLio.SharedSSMS.Util;
 using IServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
+using Constants = Microsoft.VisualStudio.Shell.Interop.Constants;
 using System.Windows.Forms;
 
 namespace ZalriLio.SharedSSMS.VersionSpecific
@@ -31,7 +32,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
         /// <param name="connectionProperties">The connection associated with the query window.</param>
         /// <param name="scriptName">The semi-qualified name to be used for the window.</param>
         /// <param name="control">The control to place in the query window.</param>
-        /// <param name="nameGenerationStrategy">Determines what naming conventions to use for the new query window. If <see cref="NameGenerationStrategy.ZalriLioOnly"/> then there may be multiple query windows with the same name open simultaneously.</param>
+        /// <param name="nameGenerationStrategy">Determines what naming conventions to use for the new query window. If <see cref="NameGenerationStrategy.SuppressSsms"/> then there may be multiple query windows with the same name open simultaneously.</param>
         /// <returns></returns>
         public TextWriter CreateNewQueryWindow(DTE2 application, IConnectionProperties connectionProperties, string scriptName, Control control, NameGenerationStrategy nameGenerationStrategy)
         {

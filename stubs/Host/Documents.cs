@@ -65,6 +65,11 @@ namespace HostStandIn
 
         public bool Saved { get; set; }
 
+        public WindowObject ActiveWindow
+        {
+            get { return Window; }
+        }
+
         public ProjectItemObject ProjectItem { get; private set; }
 
         /// <summary>The text view for "TextDocument" or the default (null or empty) kind.</summary>

@@ -15,7 +15,7 @@ namespace HostStandIn
         private readonly Host host;
 
         internal DteObject(Host host)
-            : base(typeof(DTE2), typeof(DTE), typeof(_DTE))
+            : base(typeof(DTE2), typeof(DTE), typeof(_DTE), typeof(Microsoft.VisualStudio.OLE.Interop.IServiceProvider))
         {
             this.host = host;
         }
@@ -58,6 +58,14 @@ namespace HostStandIn
         public CommandBarsObject CommandBars
         {
             get { return host.Bars; }
+        }
+
+        /// <summary>The OLE service provider's look-up: a service added with Host.AddService, by its type's GUID.</summary>
+        public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
+        {
+            object service = host.QueryService(guidService);
+            ppvObject = service == null ? IntPtr.Zero : System.Runtime.InteropServices.Marshal.GetIUnknownForObject(service);
+            return service == null ? unchecked((int)0x80004002) : 0;
         }
 
         /// <summary>Runs a command by name: the host's own, or an add-in's through its Exec.</summary>

@@ -153,6 +153,17 @@ namespace HostStandIn
             properties.List.Add(new PropertyObject(name, value));
         }
 
+        /// <summary>Adds (or replaces) a service that ServiceCache and the DTE's QueryService hand out by its service type.</summary>
+        public void AddService(Type serviceType, object service)
+        {
+            services.Services[serviceType] = service;
+        }
+
+        internal object QueryService(Guid serviceType)
+        {
+            return services.Services.Where(s => s.Key.GUID == serviceType).Select(s => s.Value).FirstOrDefault();
+        }
+
         /// <summary>Selects the Object Explorer node of a URN (e.g. Server[@Name='x']/Database[@Name='y']) under a connection.</summary>
         public void SelectObjectExplorerNode(SqlOlapConnectionInfoBase connection, string urn)
         {

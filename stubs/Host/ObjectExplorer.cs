@@ -3,6 +3,7 @@
 // is one node under a server connection, whose parents are the nodes of the shorter URNs above it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer;
@@ -81,6 +82,39 @@ namespace HostStandIn
             public SqlOlapConnectionInfoBase Connection { get; private set; }
 
             public string Context { get; private set; }
+
+            /// <summary>The name in the URN's last step (its @Name).</summary>
+            public string Name
+            {
+                get
+                {
+                    string step = Steps(Context).Last();
+                    int at = step.IndexOf("@Name='", StringComparison.Ordinal);
+                    return at < 0 ? step : step.Substring(at + 7, step.LastIndexOf('\'') - at - 7).Replace("''", "'");
+                }
+            }
+
+            public string InvariantName
+            {
+                get { return Name; }
+            }
+
+            /// <summary>The kind in the URN's last step (e.g. Server, Database).</summary>
+            public string ViewIdentity
+            {
+                get { return Steps(Context).Last().Split('[')[0]; }
+            }
+
+            /// <summary>The selection's nodes carry no other properties.</summary>
+            public object this[string name]
+            {
+                get { return null; }
+            }
+
+            public object GetService(Type serviceType)
+            {
+                return null;
+            }
         }
     }
 }

@@ -23,6 +23,12 @@ namespace HostStandIn
             this.host = host;
         }
 
+        /// <summary>The main window, the tool windows and the documents' windows.</summary>
+        public int Count
+        {
+            get { return 1 + host.ToolWindowList.Count + host.DocumentList.Open.Count; }
+        }
+
         /// <summary>Creates the named control class from the assembly file and hosts it in a new tool window.</summary>
         public WindowObject CreateToolWindow2(AddInObject addIn, string assemblyPath, string className, string caption, string guidPosition, ref object controlObject)
         {
@@ -79,6 +85,11 @@ namespace HostStandIn
         public Control Object { get; private set; }
 
         public DocumentObject Document { get; private set; }
+
+        public DTE2 DTE
+        {
+            get { return host.Dte; }
+        }
 
         public LinkedWindowsObject LinkedWindows { get; private set; }
 

@@ -42,6 +42,7 @@ namespace ZalriLio.SharedSSMS.ObjectExplorer
         Synonym,
         PlanGuide,
         ServiceQueue,
-        TableType
+        TableType,
+        Aggregate
     }
 }

@@ -42,6 +42,7 @@ namespace ZalriLio.SharedSSMS.ObjectExplorer
                 case SysObjectType.InlineTableValueFunction:
                 case SysObjectType.TableValuedFunction:
                 case SysObjectType.ClrTableValuedFunction:
+                case SysObjectType.Aggregate:
                     return GeneralSysObjectType.Function;
 
                 // Unknown and the leftover kinds are grouped as Other rather than throwing.
@@ -66,6 +67,8 @@ namespace ZalriLio.SharedSSMS.ObjectExplorer
         {
             switch (sysObjectType.ToUpperInvariant().Trim())
             {
+                case "AF":
+                    return SysObjectType.Aggregate;
                 case "C":
                     return SysObjectType.CheckConstraint;
                 case "D":
@@ -128,6 +131,8 @@ namespace ZalriLio.SharedSSMS.ObjectExplorer
         {
             switch (type)
             {
+                case SysObjectType.Aggregate:
+                    return "AF";
                 case SysObjectType.CheckConstraint:
                     return "C ";
                 case SysObjectType.ClrScalarFunction:
@@ -189,6 +194,8 @@ namespace ZalriLio.SharedSSMS.ObjectExplorer
         {
             switch (type)
             {
+                case SysObjectType.Aggregate:
+                    return "Aggregate function";
                 case SysObjectType.CheckConstraint:
                     return "Check constraint";
                 case SysObjectType.ClrScalarFunction:
@@ -280,6 +287,7 @@ namespace ZalriLio.SharedSSMS.ObjectExplorer
                 case SysObjectType.ServiceQueue:
                 case SysObjectType.UniqueConstraint:
                 case SysObjectType.TableType:
+                case SysObjectType.Aggregate:
                     return false;
                 default:
                     throw new ArgumentOutOfRangeException();
