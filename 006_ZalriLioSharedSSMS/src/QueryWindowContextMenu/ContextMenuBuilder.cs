@@ -17,12 +17,10 @@ namespace ZalriLio.SharedSSMS.QueryWindowContextMenu
         {
             m_Dte = dte;
 
-            // One base builder is shared, and Into resets it for each menu in turn. Every list
-            // entry is therefore the same instance, positioned in the last menu found, so each
-            // call below runs once per menu found, always against that last menu.
-            var vsMenuBuilderBase = new VSMenuBuilderBase((Commands2) dte.Commands, commandSource, getLog);
+            // One base builder per menu found, each positioned in its own menu, so each call below
+            // runs once against every menu.
             m_EditorContextMenus =
-                new CommandBarProvider(m_Dte).EditorContextMenus.Select(vsMenuBuilderBase.Into).ToList();
+                new CommandBarProvider(m_Dte).EditorContextMenus.Select(menu => new VSMenuBuilderBase((Commands2) dte.Commands, commandSource, getLog).Into(menu)).ToList();
         }
 
         public IMenuBuilder AddCommand(string commandName)
