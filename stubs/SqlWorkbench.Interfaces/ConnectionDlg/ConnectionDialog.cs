@@ -129,7 +129,7 @@ namespace Microsoft.SqlServer.Management.UI.ConnectionDlg
         private void DoOneTimeInitialization()
         {
             server.Text = ci.ServerName ?? string.Empty;
-            authentication.SelectedIndex = ci.AuthenticationType;
+            authentication.SelectedIndex = ci.AuthenticationType == 1 ? 1 : 0;
             login.Text = ci.UserName ?? string.Empty;
             password.Text = ci.Password ?? string.Empty;
             database.Text = ci.AdvancedOptions["DATABASE"] ?? string.Empty;

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SqlServer.Management.Common;
+using Microsoft.SqlServer.Management.Sdk.Sfc;
 
 namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
 {
@@ -42,9 +43,10 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
 
         public string Context { get; private set; }
 
+        /// <summary>The name in the URN's last step; a folder's is its invariant name.</summary>
         public string Name
         {
-            get { return (string)this["Name"] ?? InvariantName; }
+            get { return ViewIdentity == "Folder" ? InvariantName : new Urn(Context).GetAttribute("Name"); }
         }
 
         public string InvariantName { get; private set; }
@@ -196,7 +198,6 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
         internal DatabaseNavigableItem(NavigableItem parent, string name, Func<NavigableItem, IEnumerable<NavigableItem>> readChildren)
             : base(parent.Server, parent, name, name, parent.Context.Context + "/Database[@Name=" + ServerItems.Quote(name) + "]", "Database", readChildren)
         {
-            Context["Name"] = name;
         }
     }
 }

@@ -120,7 +120,6 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
 
         private static void Describe(NodeContext node, CatalogueObject o)
         {
-            node["Name"] = o.Name;
             node["IsSystemObject"] = o.IsSystem;
             if (UrnType(o.Type) == "UserDefinedFunction")
             {

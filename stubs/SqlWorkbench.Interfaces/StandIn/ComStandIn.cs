@@ -67,6 +67,10 @@ namespace SqlWorkbench.StandIn
                 try
                 {
                     object result = method.Invoke(target, args);
+                    if (((MethodInfo)call.MethodBase).ReturnType == typeof(void))
+                    {
+                        result = null;
+                    }
                     return new ReturnMessage(Wrap(result), args.Select(Wrap).ToArray(), args.Length, call.LogicalCallContext, call);
                 }
                 catch (TargetInvocationException ex)
