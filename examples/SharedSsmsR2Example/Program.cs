@@ -1,6 +1,6 @@
 // Does SSMS 2008 R2's part for the SSMS library (006 with its 2008 R2 set, 009): starts the SQL Server stand-in
 // on the scripts given, the host stand-in and SSMS in it, then runs the library's jobs through its facades and
-// prints what each gave. Usage: SharedSsmsR2Example [SQL-FOLDER] [SECONDS-TO-KEEP-THE-WINDOWS-OPEN]
+// prints what each gave. Usage: SharedSsmsR2Example [SQL-FOLDER or "" for its sql folder] [SECONDS-TO-KEEP-THE-WINDOWS-OPEN]
 using System;
 using System.IO;
 using System.Linq;
@@ -23,7 +23,7 @@ namespace SharedSsmsR2Example
 
         private static int Main(string[] args)
         {
-            string folder = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql");
+            string folder = args.Length > 0 && args[0].Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql");
             int hold = args.Length > 1 ? int.Parse(args[1]) : 0;
             using (StandInServer sqlServer = new StandInServer(folder, "Shop", User, Password))
             {

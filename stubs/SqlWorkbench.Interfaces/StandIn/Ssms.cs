@@ -112,11 +112,12 @@ namespace SqlWorkbench.StandIn
                 Location = new Point(0, 0),
                 Size = new Size(1000, 640)
             };
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 330 };
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
             split.Panel1.Controls.Add(objectExplorer.Tree);
             split.Panel1.Controls.Add(new Label { Text = "Object Explorer", Dock = DockStyle.Top, Height = 20 });
             split.Panel2.Controls.Add(queryWindows);
             form.Controls.Add(split);
+            split.SplitterDistance = 330;
             queryWindows.SelectedIndexChanged += delegate
             {
                 WindowFrame frame = pages.FirstOrDefault(p => p.Value == queryWindows.SelectedTab).Key;
