@@ -61,7 +61,7 @@ namespace SqlCodeGuard.Addin2005
 			throw new NotSupportedException();
 		}
 
-		public Document OpenNewScriptWindow(string text)
+		public TextDocument OpenNewScriptWindow(string text)
 		{
 			throw new NotSupportedException();
 		}

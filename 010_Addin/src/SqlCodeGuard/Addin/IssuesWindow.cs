@@ -27,6 +27,10 @@ namespace SqlCodeGuard.Addin
         internal readonly List<SortItem> summaryItems = new List<SortItem>();
         internal bool hasUnparsed;
         /// <summary>
+        /// Copied into the reader's settings before a quick analysis.
+        /// </summary>
+        internal bool unparseble;
+        /// <summary>
         /// Added to an issue's line when the caret is moved to it. RunAnalyze sets it to 0 and
         /// OnAnalysisFinished sets it back to 2. For example, an issue on line 5 lands on line 7
         /// after a host-driven analysis, but on line 5 after RunAnalyze.
@@ -110,6 +114,10 @@ namespace SqlCodeGuard.Addin
                 var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + StringTable.cd(-1594112592);
                 this.analyser.Settings.CopyFrom(SqlCodeGuardSettings.Load(path));
                 SqlCodeGuardEnvironment.UseCompressedContent = analyser.Settings.UseCompression;
+                analyser.OnAnalyseComplete = OnAnalysisFinished;
+                analyser.OnModuleProcessed = OnAnalysisProgress;
+                analyser.Database.OnReadObject = OnObjectProgress;
+                analyser.Database.OnLoadComplete = OnLoadComplete;
             }
 
             return this.analyser;
@@ -227,7 +235,7 @@ namespace SqlCodeGuard.Addin
                 // In virtual mode the list asks for rows by index. Its size is dropped to 0 before
                 // listItems is cleared so no request can index past the rebuilt store.
                 lvIssues.VirtualListSize = 0;
-                lvIssues.Items.Clear();
+                if (!lvIssues.VirtualMode) lvIssues.Items.Clear(); // a virtual list holds no items; Mono refuses to clear it
                 this.issueList.Sort(IssueComparer);
                 listItems.Clear();
 
@@ -544,7 +552,7 @@ namespace SqlCodeGuard.Addin
         private void ClearIssues()
         {
             treeModules.Nodes.Clear();
-            lvIssues.Items.Clear();
+            if (!lvIssues.VirtualMode) lvIssues.Items.Clear(); // a virtual list holds no items; Mono refuses to clear it
             summaryListView.VirtualListSize = 0;
             lvIssues.VirtualListSize = 0;
             listItems.Clear();
@@ -1468,6 +1476,7 @@ namespace SqlCodeGuard.Addin
             // 
             this.imageList1.ImageStream = (ImageListStreamer)resources.GetObject(StringTable.cd(-1594111569));
             this.imageList1.TransparentColor = Color.Transparent;
+            if (this.imageList1.Images.Count == 0) this.imageList1.Images.AddStrip(new Bitmap(160, 16)); // the stream's key is hidden: 10 blank icons
             this.imageList1.Images.SetKeyName(0, StringTable.cd(-1594111606));
             this.imageList1.Images.SetKeyName(1, StringTable.cd(-1594111586));
             this.imageList1.Images.SetKeyName(2, StringTable.cd(-1594111502));
