@@ -28,6 +28,7 @@ namespace HostStandIn
         private readonly List<AddInObject> addIns = new List<AddInObject>();
         private readonly ObjectExplorerService objectExplorer = new ObjectExplorerService();
         private readonly ServiceProvider services = new ServiceProvider();
+        private readonly ErrorListObject errorList;
         private MainForm mainForm;
         private bool showWindows;
         private int newFiles;
@@ -52,6 +53,7 @@ namespace HostStandIn
             Main = new WindowObject(this, "Host", null) { IsMain = true };
             Status = new StatusBarObject(this);
             CommandList = new CommandsObject(this);
+            errorList = new ErrorListObject(this);
 
             CommandBarObject menuBar = new CommandBarObject(this, "MenuBar");
             foreach (string menu in new[] { "File", "Tools" })
@@ -66,6 +68,7 @@ namespace HostStandIn
             newFile.AddControl(Bars.get_Item("File"), 1);
 
             services.Services[typeof(IObjectExplorerService)] = objectExplorer;
+            services.Services[typeof(Microsoft.VisualStudio.Shell.Interop.SVsErrorList)] = errorList.Proxy;
             ServiceCache.ServiceProvider = services;
         }
 
@@ -97,6 +100,18 @@ namespace HostStandIn
         public IList<Window> ToolWindows
         {
             get { return ToolWindowList.Select(w => (Window)w.Proxy).ToList(); }
+        }
+
+        /// <summary>The error list's rows (description | file | line | column).</summary>
+        public IList<string> ErrorList
+        {
+            get { return errorList.Rows; }
+        }
+
+        /// <summary>Goes to the error list's task at that row, as a double-click does.</summary>
+        public void NavigateToError(int row)
+        {
+            errorList.Tasks[row].NavigateTo();
         }
 
         /// <summary>The status bar text.</summary>
