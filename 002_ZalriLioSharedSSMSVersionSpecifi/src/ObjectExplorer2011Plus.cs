@@ -72,6 +72,14 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             }
         }
 
+        /// <summary>
+        /// SSMS 2011's services come through its DTE, which ServiceCache holds.
+        /// </summary>
+        public override void HookUpEvents()
+        {
+            HookUpEvents(Microsoft.SqlServer.Management.UI.VSIntegration.ServiceCache.ExtensibilityModel);
+        }
+
         public override void HookUpEvents( DTE2 application )
         {
             m_ObjectExplorerService = (IObjectExplorerService)
@@ -371,7 +379,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             if (connectionSuccess)
             {
                 tgtDbProp = new ConnectionProperties(tgtDbProp) { DatabaseName = dbNode.Name };
-                return new ObjectExplorerDatabaseNode(tgtDbProp, tgtDbProp.DatabaseName);
+                return new ObjectExplorerDatabaseNode(tgtDbProp);
             }
             return null;
         }

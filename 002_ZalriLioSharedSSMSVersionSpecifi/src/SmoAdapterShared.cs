@@ -23,7 +23,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 
         public string ScriptAsAlter(SqlConnection openSqlConnection, string databaseName, string schemaName, string scriptableObjectName)
         {
-            var conn = new ServerConnection(openSqlConnection);
+            var conn = new ServerConnection(new Microsoft.Data.SqlClient.SqlConnection(openSqlConnection.ConnectionString));
             var svr = new Server(conn);
             var db = svr.Databases[databaseName];
             var obj = FindObject(db, scriptableObjectName, schemaName);

@@ -1,6 +1,8 @@
 // Does SSMS 2008 R2's part for the SSMS library (006 with its 2008 R2 set, 009): starts the SQL Server stand-in
 // on the scripts given, the host stand-in and SSMS in it, then runs the library's jobs through its facades and
 // prints what each gave. Usage: SharedSsmsR2Example [SQL-FOLDER or "" for its sql folder] [SECONDS-TO-KEEP-THE-WINDOWS-OPEN]
+// The same source builds SharedSsms2011Example (SSMS2011: the 2011 set, 002, which also scripts a procedure as ALTER
+// through SMO) and SharedSsms2005Example (SSMS2005: the 2005 set, 007 + 008, whose menus are WinForms MenuItems).
 using System;
 using System.IO;
 using System.Linq;
@@ -62,10 +64,16 @@ namespace SharedSsmsR2Example
             // An Object Explorer menu item on the selected node's menu, run as a click does.
             ObjectExplorerMenuManager.ExplorerMenuItems.Add(new ScriptNameMenuItem());
             OE.Select(new ObjectName(server, "Shop", "dbo", "Customers", 0, SysObjectType.UserTable), connectionString);
+#if SSMS2005
+            ContextMenu menu = ssms.ObjectExplorerMenu();
+            Console.WriteLine("menu: {0}", string.Join(" | ", menu.MenuItems.Cast<MenuItem>().Select(i => i.Text)));
+            menu.MenuItems.Cast<MenuItem>().First(i => i.Text == ScriptNameMenuItem.Text).PerformClick();
+#else
             ContextMenuStrip menu = ssms.ShowObjectExplorerMenu();
             Console.WriteLine("menu: {0}", string.Join(" | ", menu.Items.Cast<ToolStripItem>().Select(i => i.Text)));
             menu.Items.Cast<ToolStripItem>().First(i => i.Text == ScriptNameMenuItem.Text).PerformClick();
             menu.Close();
+#endif
 
             // Query windows: a new one with a connection, written through its writer.
             IConnectionProperties shop = OE.GetDatabasesFromServerNode(OE.ServerNodes.First())
@@ -119,6 +127,26 @@ namespace SharedSsmsR2Example
             IConnectionProperties chosen;
             bool accepted = ConnectionManager.ShowConnectionDialog(ssms.MainWindow, out chosen, server, null);
             Console.WriteLine("connection dialog: {0} {1}", accepted, chosen);
+#if SSMS2011
+
+            // SMO scripting (the 2011 set's SmoAdapter): the procedure as ALTER, over an open connection.
+            try
+            {
+                using (var connection = new System.Data.SqlClient.SqlConnection(connectionString + ";Persist Security Info=True;Encrypt=false"))
+                {
+                    connection.Open();
+                    Console.WriteLine("script as alter:\n{0}", new ZalriLio.SharedSSMS.VersionSpecific.SmoAdapter().ScriptAsAlter(connection, "Shop", "dbo", "GetCustomer"));
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("script as alter stopped:");
+                for (Exception e = ex; e != null; e = e.InnerException)
+                {
+                    Console.WriteLine("  {0}: {1}", e.GetType().FullName, e.Message);
+                }
+            }
+#endif
             OE.UnHookEvents();
         }
 

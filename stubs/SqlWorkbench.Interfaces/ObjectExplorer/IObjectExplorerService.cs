@@ -6,7 +6,9 @@ using Microsoft.SqlServer.Management.Common;
 
 namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
 {
-    /// <summary>SSMS's Object Explorer.</summary>
+    /// <summary>SSMS's Object Explorer. As a service it has a GUID of its own (the stand-in's), by which the DTE's
+    /// QueryService finds it.</summary>
+    [System.Runtime.InteropServices.Guid("c9078d82-e745-4d2f-9980-70bade5761b6")]
     public interface IObjectExplorerService
     {
         /// <summary>The nodes selected in Object Explorer, and their number.</summary>

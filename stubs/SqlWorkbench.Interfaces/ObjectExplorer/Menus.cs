@@ -1,6 +1,7 @@
 // Stand-in for SSMS's own assembly SqlWorkbench.Interfaces: the context menu of an Object Explorer node. A
 // node's menu handler is its HierarchyObject, which lists the handlers that fill the menu in order (the
-// default handler first); a WinForms menu handler adds its items where it stands in that list.
+// default handler first); a WinForms menu handler adds its items where it stands in that list (SSMS 2005: the
+// handlers added as its children follow the default one, with WinForms MenuItems).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,9 +33,12 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
     /// <summary>A menu handler that adds WinForms menu items.</summary>
     public interface IWinformsMenuHandler
     {
-#if SSMS2008R2
+#if SSMS2008R2 || SSMS2011
         /// <summary>The items to add for the selected node.</summary>
         ToolStripItem[] GetMenuItems();
+#elif SSMS2005
+        /// <summary>The items to add for the selected node.</summary>
+        MenuItem[] GetMenuItems();
 #endif
     }
 
@@ -75,6 +79,35 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
         {
         }
 
+#if SSMS2005
+        private readonly List<IMenuHandler> children = new List<IMenuHandler>();
+
+        /// <summary>Adds a handler whose items follow SSMS's own in the menu.</summary>
+        public void AddChild(string name, IMenuHandler child)
+        {
+            children.Add(child);
+        }
+
+        /// <summary>The menu's items: SSMS's own, then each child handler's, after telling them the node.</summary>
+        internal MenuItem[] MenuItems()
+        {
+            List<MenuItem> items = new List<MenuItem>();
+            foreach (DefaultMenuHandler standard in menuItemsInOrder)
+            {
+                items.AddRange(standard.MenuItems(this));
+            }
+            foreach (IMenuHandler child in children)
+            {
+                child.Parent = Parent;
+                IWinformsMenuHandler winforms = child as IWinformsMenuHandler;
+                if (winforms != null)
+                {
+                    items.AddRange(winforms.GetMenuItems());
+                }
+            }
+            return items.ToArray();
+        }
+#else
         /// <summary>The menu's items: each handler's in order, after telling the sub-menu handlers the node.</summary>
         internal ToolStripItem[] MenuItems()
         {
@@ -98,6 +131,7 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
             }
             return items.ToArray();
         }
+#endif
 
         internal void Refreshed()
         {
@@ -138,18 +172,27 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
         {
         }
 
+#if SSMS2005
+        internal IEnumerable<MenuItem> MenuItems(HierarchyObject owner)
+        {
+            yield return new MenuItem("Refresh", delegate { Refresh(owner); });
+        }
+#else
         internal IEnumerable<ToolStripItem> MenuItems(HierarchyObject owner)
         {
+            yield return new ToolStripMenuItem("Refresh", null, delegate { Refresh(owner); });
+        }
+#endif
+
+        private void Refresh(HierarchyObject owner)
+        {
             NodeContext node = Parent as NodeContext;
-            yield return new ToolStripMenuItem("Refresh", null, delegate
+            node.Navigable.Refresh();
+            owner.Refreshed();
+            if (OnRefresh != null)
             {
-                node.Navigable.Refresh();
-                owner.Refreshed();
-                if (OnRefresh != null)
-                {
-                    OnRefresh(this, EventArgs.Empty);
-                }
-            });
+                OnRefresh(this, EventArgs.Empty);
+            }
         }
     }
 }

@@ -14,6 +14,9 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
 #if SSMS2008R2
         /// <summary>The item's children only.</summary>
         OneLevel
+#elif SSMS2011
+        /// <summary>The item's children only.</summary>
+        Immediates
 #endif
     }
 
@@ -26,12 +29,19 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
         /// <summary>The invariant names from the server down to this item, joined with "/".</summary>
         string InvariantPath { get; }
 
-#if SSMS2008R2
+#if SSMS2008R2 || SSMS2011
         /// <summary>The items below this one, read from the server on first need.</summary>
         IList<INavigableItem> GetChildren(ItemScope scope);
-
+#endif
+#if SSMS2008R2
         /// <summary>Whether the item can have items below it.</summary>
         bool IsExpandable(ItemScope scope);
+#elif SSMS2005
+        /// <summary>The items below this one, read from the server on first need.</summary>
+        IList<INavigableItem> GetChildren();
+
+        /// <summary>Whether the item can have items below it.</summary>
+        bool IsExpandable { get; }
 #endif
 
         /// <summary>Forgets the items below this one, so they are read again.</summary>
@@ -74,11 +84,22 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
         /// <summary>Raised when a server connects or disconnects and when the selection moves.</summary>
         event NodesChangedEventHandler CurrentContextChanged;
     }
+#if SSMS2005
+
+    /// <summary>Object Explorer's events (SSMS 2005): the service itself raises them.</summary>
+    public interface IObjectExplorerEventProvider
+    {
+        /// <summary>Raised when the selection moves; the changed nodes are the selected ones.</summary>
+        event NodesChangedEventHandler SelectionChanged;
+    }
+#endif
 }
 
 namespace Microsoft.SqlServer.Management
 {
-    /// <summary>SSMS's context service: the contexts of its tool windows.</summary>
+    /// <summary>SSMS's context service: the contexts of its tool windows. As a service it has a GUID of its own (the
+    /// stand-in's), by which the DTE's QueryService finds it.</summary>
+    [System.Runtime.InteropServices.Guid("76ba0353-ba42-4bf7-9bfa-a35197826b46")]
     public interface IContextService
     {
         IObjectExplorerContext ObjectExplorerContext { get; }

@@ -1,8 +1,8 @@
 // Stand-in for SSMS's Object Explorer nodes (SqlWorkbench.Interfaces): the navigable items of a server's
 // tree (NavigableItem, StaticNavigableItem for folders, DatabaseNavigableItem) and their node contexts
-// (NodeContext, and the NavigationContext the selection hands out, which wraps a NodeContext in its field
-// "source"), with the URNs, invariant names and properties ("UniqueName", "IsSystemObject", "FunctionType")
-// SSMS gives them. Items below a node are read on first need.
+// (NodeContext, and the NavigationContext the selection hands out - SSMS 2005's NotificationContext - which
+// wraps a NodeContext in its field "source"), with the URNs, invariant names and properties ("UniqueName",
+// "IsSystemObject", "FunctionType") SSMS gives them. Items below a node are read on first need.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,12 +80,32 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
         }
     }
 
-    /// <summary>A node as the selection hands it out: it wraps the node's context.</summary>
-    internal sealed class NavigationContext : INodeInformation
+    /// <summary>A node as the selection and the context service hand it out: it wraps the node's context.</summary>
+    internal sealed class NavigationContext : WrappedContext
+    {
+        internal NavigationContext(INodeInformation source)
+            : base(source)
+        {
+        }
+    }
+#if SSMS2005
+
+    /// <summary>A node as SSMS 2005's selection hands it out: it wraps the node's context.</summary>
+    internal sealed class NotificationContext : WrappedContext
+    {
+        internal NotificationContext(INodeInformation source)
+            : base(source)
+        {
+        }
+    }
+#endif
+
+    /// <summary>A context wrapping the node's context in its field "source".</summary>
+    internal abstract class WrappedContext : INodeInformation
     {
         private readonly INodeInformation source;
 
-        internal NavigationContext(INodeInformation source)
+        protected WrappedContext(INodeInformation source)
         {
             this.source = source;
         }
@@ -159,15 +179,26 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
             return children;
         }
 
-#if SSMS2008R2
+#if SSMS2008R2 || SSMS2011
         public IList<INavigableItem> GetChildren(ItemScope scope)
         {
             return Children().Cast<INavigableItem>().ToList();
         }
-
+#endif
+#if SSMS2008R2
         public bool IsExpandable(ItemScope scope)
         {
             return Expandable;
+        }
+#elif SSMS2005
+        public IList<INavigableItem> GetChildren()
+        {
+            return Children().Cast<INavigableItem>().ToList();
+        }
+
+        public bool IsExpandable
+        {
+            get { return Expandable; }
         }
 #endif
 

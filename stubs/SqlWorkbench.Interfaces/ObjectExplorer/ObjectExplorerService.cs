@@ -4,7 +4,9 @@
 // "containedItem" and read the items below them with EnumerateChildren. Like the WinForms TreeView of .NET,
 // the tree keeps its AfterSelect handlers in the field "onAfterSelect" (Mono's TreeView has no such field), so
 // handlers put there are called first; the public AfterSelect event is Mono's own. A right click selects the
-// node and shows its context menu.
+// node and shows its context menu. The context service hears of each change as a NavigationContext. SSMS 2005
+// hands its selection out as NotificationContexts, raises SelectionChanged on the service itself and keeps the
+// hierarchies in the service's field "hierarchies"; its menus are WinForms MenuItems.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -17,12 +19,34 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
 {
     /// <summary>Object Explorer: its tree and its selection.</summary>
     internal sealed class ObjectExplorerService : IObjectExplorerService
+#if SSMS2005
+        , IObjectExplorerEventProvider
+#endif
     {
         private readonly ExplorerTree tree;
+#if SSMS2005
+        /// <summary>SSMS 2005 keeps the servers' hierarchies on the service (the tree's Hierarchies).</summary>
+        private readonly System.Collections.IDictionary hierarchies;
+
+        public event NodesChangedEventHandler SelectionChanged;
+#endif
 
         internal ObjectExplorerService(ContextService contextService)
         {
             tree = new ExplorerTree(contextService) { Dock = DockStyle.Fill };
+#if SSMS2005
+            hierarchies = tree.Hierarchies;
+            tree.AfterSelect += delegate
+            {
+                if (SelectionChanged != null)
+                {
+                    int count;
+                    INodeInformation[] nodes;
+                    GetSelectedNodes(out count, out nodes);
+                    SelectionChanged(this, new NodesChangedEventArgs(nodes));
+                }
+            };
+#endif
         }
 
         /// <summary>The tree view.</summary>
@@ -34,7 +58,11 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
         public void GetSelectedNodes(out int count, out INodeInformation[] nodes)
         {
             ExplorerHierarchyNode selected = tree.SelectedNode as ExplorerHierarchyNode;
+#if SSMS2005
+            nodes = selected == null ? new INodeInformation[0] : new INodeInformation[] { new NotificationContext(selected.Item.Context) };
+#else
             nodes = selected == null ? new INodeInformation[0] : new INodeInformation[] { new NavigationContext(selected.Item.Context) };
+#endif
             count = nodes.Length;
         }
 
@@ -44,11 +72,19 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
             tree.Add(new ServerItems(connection, version, databases));
         }
 
+#if SSMS2005
+        /// <summary>The context menu of the selected node, as a right click shows it.</summary>
+        internal ContextMenu Menu()
+        {
+            return tree.Menu(tree.SelectedNode as ExplorerHierarchyNode);
+        }
+#else
         /// <summary>The context menu of the selected node, shown at the node.</summary>
         internal ContextMenuStrip ShowMenu()
         {
             return tree.ShowMenu(tree.SelectedNode as ExplorerHierarchyNode);
         }
+#endif
     }
 
     /// <summary>The Object Explorer tree view.</summary>
@@ -72,9 +108,16 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
             ExplorerHierarchy hierarchy = new ExplorerHierarchy(new ExplorerHierarchyNode(server.Root));
             Hierarchies[server.Connection.ServerName + "|" + server.Connection.UserName] = hierarchy;
             Nodes.Add(hierarchy.Root);
-            contextService.Changed(server.Root.Context);
+            contextService.Changed(new NavigationContext(server.Root.Context));
         }
 
+#if SSMS2005
+        internal ContextMenu Menu(ExplorerHierarchyNode node)
+        {
+            HierarchyObject menu = (HierarchyObject)node.Item.Context.GetService(typeof(IMenuHandler));
+            return new ContextMenu(menu.MenuItems());
+        }
+#else
         internal ContextMenuStrip ShowMenu(ExplorerHierarchyNode node)
         {
             HierarchyObject menu = (HierarchyObject)node.Item.Context.GetService(typeof(IMenuHandler));
@@ -83,6 +126,7 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
             strip.Show(this, new Point(node.Bounds.Left, node.Bounds.Bottom));
             return strip;
         }
+#endif
 
         protected override void OnAfterSelect(TreeViewEventArgs e)
         {
@@ -94,7 +138,7 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
             ExplorerHierarchyNode node = e.Node as ExplorerHierarchyNode;
             if (node != null)
             {
-                contextService.Changed(node.Item.Context);
+                contextService.Changed(new NavigationContext(node.Item.Context));
             }
         }
 
@@ -114,7 +158,11 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
             if (e.Button == MouseButtons.Right && e.Node is ExplorerHierarchyNode)
             {
                 SelectedNode = e.Node;
+#if SSMS2005
+                Menu((ExplorerHierarchyNode)e.Node).Show(this, e.Location);
+#else
                 ShowMenu((ExplorerHierarchyNode)e.Node);
+#endif
             }
         }
     }

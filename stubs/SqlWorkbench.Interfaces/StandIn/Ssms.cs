@@ -1,7 +1,8 @@
-// Stand-in for SQL Server Management Studio 2008 R2 itself, as an add-in and the SSMS library see it from inside:
-// it registers SSMS's services with the host (Object Explorer, the context service, and the shell services the
-// DTE answers QueryService for), shows its main window (Object Explorer beside the query windows), connects
-// Object Explorer to servers, and lets a program act as the user does (select text, open a node's menu).
+// Stand-in for SQL Server Management Studio itself (2008 R2, or the generation the project file builds), as an
+// add-in and the SSMS library see it from inside: it registers SSMS's services with the host (Object Explorer,
+// the context service, and the shell services the DTE answers QueryService for), shows its main window (Object
+// Explorer beside the query windows), connects Object Explorer to servers, and lets a program act as the user
+// does (select text, open a node's menu).
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -37,6 +38,8 @@ namespace SqlWorkbench.StandIn
             Directory.CreateDirectory(templates);
             File.WriteAllText(Path.Combine(templates, "SQLFile.sql"), string.Empty);
 
+            // SSMS's node contexts are SMO (Sfc) URNs, so SSMS has that assembly loaded from the start.
+            System.Reflection.Assembly.Load(typeof(Microsoft.SqlServer.Management.Sdk.Sfc.Urn).Assembly.GetName());
             ContextService contextService = new ContextService();
             objectExplorer = new ObjectExplorerService(contextService);
             Shell = new Shell(dte, installDirectory, new WindowFrame("Object Explorer", objectExplorer.Tree));
@@ -49,6 +52,9 @@ namespace SqlWorkbench.StandIn
             addService(typeof(IVsMonitorSelection), Shell.Selection.Proxy);
             addService(typeof(IVsShell), Shell.VsShell.Proxy);
             addService(typeof(IVsExternalFilesManager), Shell.ExternalFiles.Proxy);
+#if SSMS2011
+            Microsoft.SqlServer.Management.UI.VSIntegration.ServiceCache.ExtensibilityModel = dte;
+#endif
             Current = this;
         }
 
@@ -84,11 +90,19 @@ namespace SqlWorkbench.StandIn
             Shell.ActiveEditor().TextBox.Select(start, length);
         }
 
+#if SSMS2005
+        /// <summary>The context menu of the node selected in Object Explorer, as a right click shows it.</summary>
+        public ContextMenu ObjectExplorerMenu()
+        {
+            return objectExplorer.Menu();
+        }
+#else
         /// <summary>Opens the context menu of the node selected in Object Explorer, as a right click does.</summary>
         public ContextMenuStrip ShowObjectExplorerMenu()
         {
             return objectExplorer.ShowMenu();
         }
+#endif
 
         public void Dispose()
         {
@@ -101,6 +115,9 @@ namespace SqlWorkbench.StandIn
             {
             }
             Current = null;
+#if SSMS2011
+            Microsoft.SqlServer.Management.UI.VSIntegration.ServiceCache.ExtensibilityModel = null;
+#endif
         }
 
         private Form MakeMainWindow()
