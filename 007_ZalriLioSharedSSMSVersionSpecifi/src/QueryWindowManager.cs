@@ -379,15 +379,15 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             CheckDisposed();
             switch (m_NameGenerationStrategy)
             {
-                case NameGenerationStrategy.UniqueNames:
+                case NameGenerationStrategy.DeferToSsms:
                     return m_Wrapped.GenerateUniqueItemName(itemidLoc, pszExt, pszSuggestedRoot, out pbstrItemName);
-                case NameGenerationStrategy.AllowDuplicateNames:
+                case NameGenerationStrategy.Provided:
                     // The suggested root plus the extension is returned as it is, without the
                     // wrapped project's check for uniqueness. For example, "Query" with ".sql"
                     // gives "Query.sql" every time.
                     pbstrItemName = pszSuggestedRoot + pszExt;
                     return VSConstants.S_OK;
-                case NameGenerationStrategy.TrackByScript:
+                case NameGenerationStrategy.SuppressSsms:
                     // The root is returned with no extension appended.
                     pbstrItemName = pszSuggestedRoot;
                     return VSConstants.S_OK;
@@ -409,7 +409,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                 CheckDisposed();
                 // This wrapper owns the COM reference to the wrapped project and releases it on
                 // dispose. The project must not be used through this object afterwards.
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_Wrapped);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(m_Wrapped)) System.Runtime.InteropServices.Marshal.ReleaseComObject(m_Wrapped);
             }
             base.Dispose(disposing);
         }

@@ -291,7 +291,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                     string[] curRelationPathKeywords = curRelationPath.Split('\\');
                     // Index 0 always matches, because the root's relative path is empty and cannot
                     // equal the server keyword.
-                    if (keywords[keywordIdx] == curRelationPathKeywords[keywordIdx] || keywordIdx == 0)
+                    if (keywords[keywordIdx] == navigableItem.Context.InvariantName || keywordIdx == 0)
                     {
                         if (navigableItem.IsExpandable && !curNode.IsExpanded)
                         {
@@ -346,11 +346,9 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             System.Reflection.MethodInfo enumerateChildrenMethodInfo = nodeType.GetMethod("EnumerateChildren", new Type[] {typeof (bool)});
             if (enumerateChildrenMethodInfo != null)
             {
-				// The call runs on the tree's UI thread with false passed in, and EndInvoke blocks
-				// this thread until it is done.
-				IAsyncResult asyncResult = node.TreeView.BeginInvoke((MethodInvoker) delegate { enumerateChildrenMethodInfo.Invoke(node, new object[] {false}); });
-				// Wait for the UI thread to finish enumerating the children before the node is used further.
-				node.TreeView.EndInvoke(asyncResult);
+				// The call runs on the tree's UI thread with false passed in, and Invoke blocks
+				// this thread until it is done (also when this is the UI thread, where Mono's EndInvoke would wait forever).
+				node.TreeView.Invoke((MethodInvoker) delegate { enumerateChildrenMethodInfo.Invoke(node, new object[] {false}); });
             }
         }
 
