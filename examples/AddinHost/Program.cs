@@ -3,6 +3,7 @@ using System.IO;
 using EnvDTE;
 using Extensibility;
 using HostStandIn;
+using Microsoft.SqlServer.Management.Common;
 using ZalriLio.SIPFrameworkShared;
 
 namespace AddinHost
@@ -14,7 +15,9 @@ namespace AddinHost
     /// With --vs2010 it does Visual Studio 2010's part for that add-in instead (connected after
     /// startup, the document in the project of --project, the error list); with --plugin the SSMS
     /// 2012+ plug-in host's part for the extension (commands by name, oe:ITEM an Object Explorer menu
-    /// item of the node that --node reports).
+    /// item of the node that --node reports). For the SSMS 2005/2008 add-in --node selects that
+    /// database's Object Explorer node (and sets the editor's tab size option), which the Issues
+    /// window's full and quick analysis and the Dependencies window's Analyze work on.
     /// </summary>
     internal static class Program
     {
@@ -23,14 +26,14 @@ namespace AddinHost
         {
             if (args.Length > 0 && (args[0] == "-h" || args[0] == "--help"))
             {
-                Console.WriteLine("usage: AddinHost [--vs2010 [--project FILE] | --plugin [--node SERVER DATABASE USER PASSWORD]] [script.sql] [command ...]");
+                Console.WriteLine("usage: AddinHost [--vs2010 [--project FILE] | --plugin] [--node SERVER DATABASE USER PASSWORD] [script.sql] [command ...]");
                 Console.WriteLine("   e.g. AddinHost a.sql Reports.RunAll;  AddinHost --vs2010 a.sql Analyze;  AddinHost --plugin a.sql switchtorun");
                 return 0;
             }
             using (Host host = new Host())
             {
                 int next = 0;
-                string mode = args.Length > 0 && args[0].StartsWith("--") ? args[next++] : null;
+                string mode = args.Length > 0 && (args[0] == "--vs2010" || args[0] == "--plugin") ? args[next++] : null;
                 string project = null;
                 if (next + 1 < args.Length && args[next] == "--project")
                 {
@@ -59,6 +62,14 @@ namespace AddinHost
                     });
                     next += 5;
                     Console.WriteLine("Object Explorer menu: {0}", string.Join(", ", plugin.ObjectExplorerMenu()));
+                }
+                if (plugin == null && next + 4 < args.Length && args[next] == "--node")
+                {
+                    // 011's DTEHelper reads the selected node's connection and the tab size under its option names.
+                    host.SelectObjectExplorerNode(new SqlConnectionInfo(args[next + 1], args[next + 3], args[next + 4]),
+                        string.Format("Server[@Name='{0}']/Database[@Name='{1}']", args[next + 1], args[next + 2]));
+                    host.SetProperty("EDITOR_PROPERTIES_CATEGORY", "EDITOR_PROPERTIES_PAGE", "TAB_SIZE_PROPERTY", (short)host.TabSize);
+                    next += 5;
                 }
                 if (next < args.Length && File.Exists(args[next]))
                 {

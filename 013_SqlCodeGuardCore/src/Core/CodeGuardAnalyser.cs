@@ -24,7 +24,7 @@ namespace SqlCodeGuard.Core
 
         /// <summary>
         /// Called before and after each object is checked, with its zero-based position and the
-        /// number of objects.
+        /// number of objects; OnModuleProcessed also after each object a dependency analysis reads.
         /// </summary>
         public ModuleProcessDelegate OnModuleProcessing;
         public ModuleProcessDelegate OnModuleProcessed;
@@ -179,7 +179,11 @@ namespace SqlCodeGuard.Core
                 CreateNewDependenceAnalyzer();
             List<DatabaseObject> modules = Database.Objects.Values.ToList();
             for (int i = 0; i < modules.Count && !abortRequested; i++)
+            {
                 dependenceAnalyzer.Fill(modules[i]);
+                if (OnModuleProcessed != null)
+                    OnModuleProcessed(modules[i], i, modules.Count);
+            }
 
             DatabaseObject found = null;
             if (objectName != null)

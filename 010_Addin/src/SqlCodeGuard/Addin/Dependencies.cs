@@ -61,6 +61,9 @@ namespace SqlCodeGuard.Addin
                 string path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Constants.SqlCodeGuardSettingsXml;
                 analyzer.Settings.CopyFrom(SqlCodeGuardSettings.Load(path));
 				SqlCodeGuardEnvironment.UseCompressedContent = analyzer.Settings.UseCompression;
+				analyzer.Database.OnReadObject = OnObjectNodeCreated;
+				analyzer.OnModuleProcessed = ReportIssueProgress;
+				analyzer.Database.OnLoadComplete = OnLoadComplete;
             }
             return analyzer;
         }
@@ -281,6 +284,7 @@ namespace SqlCodeGuard.Addin
 						case SqlTypes.Trigger:
 							ndTriggers.Nodes.Add(WinformsDatabaseObjectHelper.Node(obj));
 							break;
+						case SqlTypes.UserDefinedFunction:
 						case "FUNCTION":
 						case "AF":
 						case "FN":
@@ -411,7 +415,7 @@ namespace SqlCodeGuard.Addin
 		{
             if (current % 10 == 0)
             {
-                this.ShowProgress(true, string.Format(Strings.DependenciesView_ObjectProcessed_Message, current, total, GetAnalyser().IssueList.Count), current, total);
+                this.ShowProgress(true, string.Format(Strings.DependenciesView_ObjectProcessed_Message, current, total, GetAnalyser().IssueList.Count), total, current);
             }
         }
 
@@ -516,7 +520,7 @@ namespace SqlCodeGuard.Addin
 				if (e.Node.Level <= 1)
 				{
 					e.Node.Nodes.Add((sqlmodule.Tag as WinformsDatabaseObjectInfo).ReferencedByNode);
-					if (sqlmodule.Type == SqlTypes.View || sqlmodule.Type == SqlTypes.Sequence)
+					if (sqlmodule.Type == SqlTypes.Table || sqlmodule.Type == SqlTypes.View || sqlmodule.Type == SqlTypes.Sequence)
 					{
 						e.Node.Nodes.Add((sqlmodule.Tag as WinformsDatabaseObjectInfo).InsertNode);
 						e.Node.Nodes.Add((sqlmodule.Tag as WinformsDatabaseObjectInfo).UpdateNode);

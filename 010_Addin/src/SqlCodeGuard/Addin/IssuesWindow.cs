@@ -565,6 +565,10 @@ namespace SqlCodeGuard.Addin
         internal void OnAnalysisFinished(object sender, EventArgs e)
         {
             UpdateIssuesList(GetAnalyser().IssueList);
+            if (summaryMode)
+            {
+                Invoke(new MethodInvoker(LoadSummary));
+            }
             SetProgress(false, "Done", 0, 0);
             UpdateIssuesStatistic();
             SetControlsEnabled(true);
@@ -589,6 +593,16 @@ namespace SqlCodeGuard.Addin
             if (module.HaveUnparsed)
             {
                 hasUnparsed = true;
+            }
+
+            // A quick analysis sums up each object: its complexity and its number of statements.
+            if (summaryMode)
+            {
+                bool unparsed;
+                double complexity;
+                int statements;
+                GetAnalyser().GetComplexity(module.Definition, out unparsed, out complexity, out statements);
+                summaryItems.Add(new SortItem { Target = module, Cost = complexity, Size = statements });
             }
 
             if (step % 10 == 0)

@@ -455,8 +455,8 @@ namespace SqlCodeGuard.Addin
 
                 // The first line of the new script is a comment holding the database name.
                 edpoint.Insert("-- " + db.Database.Name);
-                edpoint.Insert("");
-                edpoint.Insert(string.Empty);
+                edpoint.Insert("\r\n");
+                edpoint.Insert("\r\n");
                 edpoint.Insert(defEngText);
                 // The document is marked as saved so that closing it does not prompt the user.
                 doc.Saved = true;
@@ -648,6 +648,7 @@ namespace SqlCodeGuard.Addin
                 }
 
                 documents.Clear();
+                GetIssuesWindow().summaryItems.Clear();
 
                 GetIssuesWindow().GetAnalyser().Database.Clear();
                 GetIssuesWindow().GetAnalyser().ResetAbort();

@@ -36,6 +36,7 @@ namespace SqlCodeGuard.Addin
             var refnodeinfo = new SqlCodeGuard.Core.Database.TreeViewNodeInfo(md);
             // All four action nodes share this one info object, which is pre-marked as filled.
             refnodeinfo.Filled = true;
+            ReferencedByNode.Tag = refnodeinfo;
 
             InsertNode = Node.Nodes.Add(Constants.INSERT_NODE_TEXT);
             InsertNode.ImageIndex = -1;

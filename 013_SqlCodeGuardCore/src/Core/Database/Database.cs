@@ -70,12 +70,17 @@ namespace SqlCodeGuard.Core.Database
 
         /// <summary>
         /// Chooses the database and opens a connection to it once; throws when it can't be opened.
+        /// With no name the login's default database is chosen, and its name is read back.
         /// </summary>
         public void ConnectToServer(string database)
         {
             Connection.DatabaseName = database;
             using (var connection = new SqlConnection(ConnectionString))
+            {
                 connection.Open();
+                if (string.IsNullOrEmpty(database))
+                    Connection.DatabaseName = connection.Database;
+            }
         }
 
         /// <summary>
