@@ -6,7 +6,7 @@ using EnvDTE;
 using Extensibility;
 using HostStandIn;
 using SqlCodeGuard.Addin;
-using SqlCodeGuard.Core.Formatters;
+using SqlServerStandIn;
 using Xunit;
 using ZalriLio.SIPFrameworkShared;
 
@@ -100,7 +100,7 @@ namespace SqlCodeGuard.Addin.Tests
                     submenu.CommandBar.Controls.Cast<Microsoft.VisualStudio.CommandBars.CommandBarControl>().Select(c => c.Caption));
                 Assert.Equal(3, menuBar["SqlCodeGuard.Ecosystem"].Controls.Count);
 
-                plugin.ReportNode(new ObjectExplorerDatabaseNodeDescriptor { DatabaseName = "Shop", Connection = new ObjectExplorerConnection { ServerName = "127.0.0.1,1", UserName = "u", Password = "p" } });
+                plugin.ReportNode(new ObjectExplorerNodeDescriptorBase());
                 Assert.Equal(3, plugin.ObjectExplorerMenu().Count);
 
                 host.OpenText(Script);
@@ -108,9 +108,29 @@ namespace SqlCodeGuard.Addin.Tests
                 ListView issues = host.ToolWindows.Select(w => w.Object).OfType<IssuesWindow>().Single().Controls.OfType<ListView>().First(l => l.Columns.Count == 5);
                 Assert.Equal(2, issues.VirtualListSize);
 
-                ConnectionInfo connection = SqlCodeGuard.Ecosystem.Extension.dtehelper.GetActiveWindowConnection();
-                Assert.Equal("127.0.0.1,1 Shop u p", string.Join(" ", connection.ServerName, connection.DatabaseName, connection.UserName, connection.UserPassword));
             }
+        }
+
+        [Fact]
+        public void Plugin_DependenciesAnalyseTheDatabaseOfTheReportedNode()
+        {
+            string folder = Project(string.Empty);
+            File.WriteAllText(Path.Combine(folder, "a.sql"), "CREATE TABLE dbo.Orders (id int)\nGO\nCREATE PROCEDURE dbo.AddOrder AS INSERT INTO dbo.Orders VALUES (1)");
+            using (var server = new StandInServer(folder, "Shop", "u", "p"))
+            using (Host host = new Host())
+            {
+                server.Start();
+                var plugin = new PluginHost(host, new SqlCodeGuard.Ecosystem.Extension());
+                plugin.ReportNode(new ObjectExplorerDatabaseNodeDescriptor { DatabaseName = "Shop", Connection = new ObjectExplorerConnection { ServerName = "127.0.0.1," + server.Port, UserName = "u", Password = "p" } });
+                host.RunCommand("switchtodependencies");
+                Dependencies window = host.ToolWindows.Select(w => w.Object).OfType<Dependencies>().Single();
+                ToolStripItem analyze = window.Controls.OfType<ToolStrip>().Single().Items[0];
+                analyze.PerformClick();
+                Assert.True(host.WaitUntil(() => analyze.Enabled, TimeSpan.FromSeconds(30)));
+
+                Assert.Equal(new[] { "dbo.AddOrder" }, window.Controls.OfType<TreeView>().Single().Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+            }
+            Directory.Delete(folder, true);
         }
     }
 }
