@@ -100,7 +100,7 @@ namespace SqlCodeGuard.Core
             XDocument document = new Parser.SqlServerParser.SqlServerParser { TabSize = TabSize }.ParseDocument(script, 0);
             unparsed = document.Unparsed;
             complexity = Complexity(document);
-            statementCount = Count(document, n => n.Fragment is TSqlStatement);
+            statementCount = document.Descendants().Count(n => n.Fragment is TSqlStatement);
         }
 
         internal static int Complexity(XNode node)
@@ -109,11 +109,6 @@ namespace SqlCodeGuard.Core
             foreach (string name in new[] { "if_statement", "while_statement", "searched_when_clause", "simple_when_clause", "try_catch_statement" })
                 complexity += node.GetAllNodesByName(name).Count();
             return complexity;
-        }
-
-        private static int Count(XNode node, Func<XNode, bool> predicate)
-        {
-            return node.Nodes.Sum(child => (predicate(child) ? 1 : 0) + Count(child, predicate));
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace SqlCodeGuard.Core
             foreach (XNode node in document.GetAllNodesByName("drop_table_statement"))
                 foreach (SchemaObjectName name in ((DropTableStatement)node.Fragment).Objects)
                     Add(result, ctes, name, TableNodeDisposition.DDL);
-            foreach (XNode node in AllNodes(document).Where(n => n.Fragment is AlterTableStatement))
+            foreach (XNode node in document.Descendants().Where(n => n.Fragment is AlterTableStatement))
                 Add(result, ctes, ((AlterTableStatement)node.Fragment).SchemaObjectName, TableNodeDisposition.DDL);
 
             foreach (XNode node in document.GetAllNodesByName("named_table_reference"))
@@ -154,16 +154,6 @@ namespace SqlCodeGuard.Core
                 name.DatabaseIdentifier == null ? string.Empty : name.DatabaseIdentifier.Value,
                 name.SchemaIdentifier == null ? string.Empty : name.SchemaIdentifier.Value,
                 name.BaseIdentifier.Value);
-        }
-
-        private static IEnumerable<XNode> AllNodes(XNode node)
-        {
-            foreach (XNode child in node.Nodes)
-            {
-                yield return child;
-                foreach (XNode descendant in AllNodes(child))
-                    yield return descendant;
-            }
         }
     }
 }

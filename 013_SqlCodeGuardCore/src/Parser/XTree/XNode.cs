@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace SqlCodeGuard.Parser.XTree
@@ -34,17 +35,24 @@ namespace SqlCodeGuard.Parser.XTree
         }
 
         /// <summary>
+        /// Every node below this one, in source order, depth first.
+        /// </summary>
+        public IEnumerable<XNode> Descendants()
+        {
+            foreach (XNode child in Nodes)
+            {
+                yield return child;
+                foreach (XNode node in child.Descendants())
+                    yield return node;
+            }
+        }
+
+        /// <summary>
         /// Every node below this one with the given name, in source order, depth first.
         /// </summary>
         public IEnumerable<XNode> GetAllNodesByName(string name)
         {
-            foreach (XNode child in Nodes)
-            {
-                if (child.Name == name)
-                    yield return child;
-                foreach (XNode node in child.GetAllNodesByName(name))
-                    yield return node;
-            }
+            return Descendants().Where(node => node.Name == name);
         }
 
         public override string ToString()
