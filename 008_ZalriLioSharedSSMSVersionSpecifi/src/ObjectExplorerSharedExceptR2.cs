@@ -276,21 +276,12 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 
             INavigableItem navigableItem;
             TreeNode serverNode = servHierarchy.Root as TreeNode;
-            // FullPath uses the TreeView separator, which is "\" by default, hence the split on
-            // '\\' below.
-            string rootPath = serverNode.FullPath;
             int keywordIdx = 0;
             for(TreeNode curNode = serverNode; curNode != null; )
             {
                 if (TryGetNavigableItem(curNode, out navigableItem))
                 {
-                    // For the root this is "", which splits to [""]; for its child it is
-                    // "\Databases", which splits to ["", "Databases"]. That lines up index 1 with
-                    // keywords[1].
-                    string curRelationPath = curNode.FullPath.Substring(rootPath.Length);
-                    string[] curRelationPathKeywords = curRelationPath.Split('\\');
-                    // Index 0 always matches, because the root's relative path is empty and cannot
-                    // equal the server keyword.
+                    // Index 0 always matches: the walk starts at the server node itself.
                     if (keywords[keywordIdx] == navigableItem.Context.InvariantName || keywordIdx == 0)
                     {
                         if (navigableItem.IsExpandable && !curNode.IsExpanded)

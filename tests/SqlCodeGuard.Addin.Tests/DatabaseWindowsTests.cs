@@ -27,7 +27,8 @@ namespace SqlCodeGuard.Addin.Tests
             File.WriteAllText(Path.Combine(folder, "shop.sql"),
                 "CREATE TABLE dbo.Orders (OrderId int)\nGO\n" +
                 "CREATE PROCEDURE dbo.AddOrder @id int\nAS\n\tINSERT INTO dbo.Orders (OrderId) VALUES (@id)\n\tIF @id > 1\n\t\tDELETE FROM dbo.Orders\nGO\n" +
-                "CREATE PROCEDURE dbo.Run\nAS\n\tEXEC dbo.AddOrder 1");
+                "CREATE PROCEDURE dbo.Run\nAS\n\tEXEC dbo.AddOrder 1\nGO\n" +
+                "CREATE TRIGGER dbo.Gone ON dbo.Orders AFTER DELETE\nAS\n\tINSERT INTO Archive.dbo.Orders SELECT OrderId FROM deleted");
             server = new StandInServer(folder, "Shop", "u", "p");
             server.Start();
             host.Connect(new SqlCodeGuard.Addin2005.Connect());
@@ -95,7 +96,7 @@ namespace SqlCodeGuard.Addin.Tests
             Click(tools.Items[7], tools.Items[11]);
 
             Assert.Empty(Rows(window.Controls.OfType<ListView>().First(l => l.Columns.Count == 5)));
-            Assert.Equal("Issues: 0, Objects: 3", tools.Items[6].Text);
+            Assert.Equal("Issues: 0, Objects: 4", tools.Items[6].Text);
         }
 
         [Fact]
@@ -104,16 +105,32 @@ namespace SqlCodeGuard.Addin.Tests
             IssuesWindow window = Window<IssuesWindow>("Reports.RunAll");
             Click(window.Controls.OfType<ToolStrip>().Single().Items[9]);
 
-            Assert.Equal(new[] { "dbo.AddOrder 2 0.5 4", "dbo.Run 1 0.5 2" }, Rows(window.Controls.OfType<ListView>().Single(l => l.Columns.Count == 4)));
+            Assert.Equal(new[] { "dbo.AddOrder 2 0.5 4", "dbo.Gone 1 0.5 2", "dbo.Run 1 0.5 2" }, Rows(window.Controls.OfType<ListView>().Single(l => l.Columns.Count == 4)));
         }
 
         [Fact]
-        public void DependenciesOfAProcedureShowItsTableAndItsCaller()
+        public void QuickAnalysisWithARefusedLoginOrWithoutAConnectionSaysSoAndEnablesTheWindowAgain()
+        {
+            IssuesWindow window = Window<IssuesWindow>("Reports.RunAll");
+            ToolStrip tools = window.Controls.OfType<ToolStrip>().Single();
+            host.SelectObjectExplorerNode(new SqlConnectionInfo("127.0.0.1," + server.Port, "u", "WRONG"), "Server[@Name='local']/Database[@Name='Shop']");
+            Click(tools.Items[9]);
+            Assert.Contains("Login failed", tools.Items[6].Text);
+
+            host.SelectObjectExplorerNode(null, "Server[@Name='local']");
+            Click(tools.Items[9]);
+            Assert.Equal("Connection not selected", tools.Items[6].Text);
+        }
+
+        [Fact]
+        public void DependenciesOfAProcedureShowItsTableAndItsCallerAndATriggersOuterTable()
         {
             Dependencies window = Window<Dependencies>("Reports.AboutWindow");
             Click(window.Controls.OfType<ToolStrip>().Single().Items[0]);
 
-            TreeNode procedure = window.Controls.OfType<TreeView>().Single().Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "dbo.AddOrder");
+            TreeView tree = window.Controls.OfType<TreeView>().Single();
+            Assert.Equal(new[] { "Archive.dbo.Orders" }, tree.Nodes.Cast<TreeNode>().Last().Nodes.Cast<TreeNode>().Select(n => n.Text));
+            TreeNode procedure = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "dbo.AddOrder");
             procedure.Expand();
             Assert.Equal(new[] { "Referenced by", "dbo.Orders" }, procedure.Nodes.Cast<TreeNode>().Select(n => n.Text));
             procedure.Nodes[0].Expand();

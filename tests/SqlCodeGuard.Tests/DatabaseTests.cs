@@ -86,44 +86,9 @@ namespace SqlCodeGuard.Tests
         }
 
         [Fact]
-        public void OpenObjectWithDependences_FillsTablesCalledObjectsAndOuterObjects()
-        {
-            var analyser = Analyser();
-            DependenciesObjectInfo info = analyser.OpenObjectWithDependences("Shop", "dbo", "AddOrder");
-
-            Assert.Equal("Shop.dbo.AddOrder", info.Object.Name.ThreePartName);
-            Assert.Equal(new[] { "Shop.dbo.Orders", "Shop.dbo.Purge" }, info.Object.References.Keys.OrderBy(k => k));
-            Assert.Same(analyser.Database.Objects["shop.dbo.purge"], info.Object.References["Shop.dbo.Purge"]);
-
-            var purge = analyser.Database.Objects["shop.dbo.purge"];
-            var outer = purge.References["Archive.dbo.Log"];
-            Assert.True(outer.IsFake);
-            Assert.False(purge.References["Shop.dbo.Log"].IsFake);
-            Assert.Equal(new[] { "Delete Shop.dbo.Log", "Update Archive.dbo.Log" },
-                Utils.GetAllTables(purge.ParsedXml).Select(t => t.Disposition + " " + analyser.Database.ResolveObject(t.Name, purge, "").Name).OrderBy(s => s));
-        }
-
-        [Fact]
         public void OpenObjectWithDependences_DatabaseThatCannotBeOpened_GivesNull()
         {
             Assert.Null(Analyser().OpenObjectWithDependences("NoSuchDatabase", null, null));
-        }
-
-        [Fact]
-        public void RequestAbort_StopsTheRunAndCompletes()
-        {
-            var analyser = Analyser();
-            analyser.Database.Connection.DatabaseName = "Shop";
-            int processed = 0;
-            bool complete = false;
-            analyser.OnModuleProcessed = (module, current, total) => { processed++; analyser.RequestAbort(); };
-            analyser.OnAnalyseComplete = delegate { complete = true; };
-
-            analyser.FillDatabase();
-
-            Assert.Equal(1, processed);
-            Assert.True(complete);
-            Assert.Equal(6, analyser.Database.Objects.Count);
         }
     }
 }

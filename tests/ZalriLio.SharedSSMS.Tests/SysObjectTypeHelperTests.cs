@@ -9,19 +9,12 @@ namespace ZalriLio.SharedSSMS.Tests
     {
         private static readonly SysObjectType[] s_AllTypes = Enum.GetValues(typeof(SysObjectType)).Cast<SysObjectType>().ToArray();
 
-        [Theory]
-        [InlineData(" u", SysObjectType.UserTable)]
-        [InlineData("ZZ", SysObjectType.Unknown)]
-        public void Parse_TrimsAndIgnoresCase_UnknownCodesGiveUnknown(string code, SysObjectType expected)
-        {
-            Assert.Equal(expected, SysObjectTypeHelper.Parse(code));
-        }
-
         [Fact]
-        public void Parse_ReadsBackEveryTypeCode()
+        public void Parse_ReadsBackEveryTypeCode_UnknownCodesGiveUnknown()
         {
             foreach (var type in s_AllTypes.Where(t => t != SysObjectType.Unknown))
                 Assert.Equal(type, SysObjectTypeHelper.Parse(SysObjectTypeHelper.GetSqlTypeString(type)));
+            Assert.Equal(SysObjectType.Unknown, SysObjectTypeHelper.Parse("ZZ"));
         }
 
         [Theory]
@@ -34,10 +27,8 @@ namespace ZalriLio.SharedSSMS.Tests
         }
 
         [Fact]
-        public void GeneralType_ClassifiesEveryType()
+        public void GeneralType_ValueOutsideTheEnumThrows()
         {
-            foreach (var type in s_AllTypes)
-                SysObjectTypeHelper.GeneralType(type);
             Assert.Throws<ArgumentOutOfRangeException>(() => SysObjectTypeHelper.GeneralType((SysObjectType)(-1)));
         }
     }

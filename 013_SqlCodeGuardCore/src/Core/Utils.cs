@@ -48,7 +48,7 @@ namespace SqlCodeGuard.Core
     {
         /// <summary>
         /// The tables a parsed text uses, once per table and disposition. Temporary tables, table
-        /// variables and common table expressions are left out.
+        /// variables, common table expressions and a trigger's inserted and deleted are left out.
         /// </summary>
         public static IEnumerable<TableNodeInfo> GetAllTables(XDocument document)
         {
@@ -56,6 +56,8 @@ namespace SqlCodeGuard.Core
             var result = new List<TableNodeInfo>();
             var ctes = new HashSet<string>(document.GetAllNodesByName("common_table_expression")
                 .Select(n => ((CommonTableExpression)n.Fragment).ExpressionName.Value), StringComparer.OrdinalIgnoreCase);
+            if (document.Descendants().Any(n => n.Fragment is TriggerStatementBody))
+                ctes.UnionWith(new[] { "inserted", "deleted" });
 
             Action<XNode, TableReference, TableNodeDisposition> add = (statement, target, disposition) =>
             {

@@ -489,8 +489,8 @@ namespace SqlCodeGuard.Addin
 			if (e.Node.Text.Equals(Strings.DependenciesView_References_LoadingMessage))
 				return;
 
-			// Nodes with no tag are plain grouping nodes such as ReferencedBy or Insert. Their
-			// children are cleared on expand rather than filled.
+			// Nodes with no tag are plain grouping nodes. Their children are cleared on expand
+			// rather than filled.
 			if (e.Node.Tag == null)
 			{
 				e.Node.Nodes.Clear();

@@ -577,40 +577,7 @@ namespace SqlCodeGuard.Addin
 
                 GetIssuesWindow().hasUnparsed = false;
 
-                ThreadPool.QueueUserWorkItem(delegate
-                                                 {
-                                                     try
-                                                     {
-                                                         
-                                                         GetIssuesWindow().GetAnalyser().Database.Connection.Assign(connInfo);
-                                                         GetIssuesWindow().GetAnalyser().FillDatabase();
-                                                         GetIssuesWindow().SetStatus(string.Empty);
-                                                     }
-                                                     catch (Exception ex)
-                                                     {
-                                                         GetIssuesWindow().Invoke(
-                                                             new Action<string, Color>(
-                                                                 GetIssuesWindow().SetStatus),
-                                                             new object[]
-                                                                 {
-                                                                     string.Format(
-                                                                         "Exception occurred while analyzing database {0}: {1}",
-                                                                         connInfo.DatabaseName, ex.Message),
-                                                                     Color.Red
-                                                                 });
-                                                         
-                                                         Trace.TraceError(ex.Message);
-                                                         Trace.TraceError(ex.StackTrace);
-                                                         SqlCodeGuardEnvironment.LogException(ex);
-                                                     }
-                                                     finally
-                                                     {
-                                                         // The controls are re-enabled in finally, so they
-                                                         // come back even after a failure.
-                                                         GetIssuesWindow().Invoke(
-                                                             new Action(() => GetIssuesWindow().SetControlsEnabled(true)));
-                                                     }
-                                                 });
+                AnalyseDatabase(connInfo);
             }
             catch (Exception ex)
             {
@@ -622,30 +589,24 @@ namespace SqlCodeGuard.Addin
 
 
         /// <summary>
-        /// Same as the full analysis, but in summary mode and without exception handling inside the
-        /// worker.
+        /// Same as the full analysis, but in summary mode.
         /// </summary>
         internal void StartQuickAnalysis()
         {
             try
             {
-                // The controls are disabled before the connection checks. The early returns below
-                // leave them disabled.
+                ConnectionInfo info = GetCurrentConnectionInfo();
+                if (info == null || info.DatabaseName == null)
+                {
+                    GetIssuesWindow().SetStatus("Connection not selected", Color.Red);
+                    return;
+                }
+
                 GetIssuesWindow().SetControlsEnabled(false);
                 GetIssuesWindow().summaryMode = true;
 
                 resetOnAnalyze = false;
                 GetIssuesWindow().SetStatus("Analyze processing...");
-
-                ConnectionInfo info = GetCurrentConnectionInfo();
-                if (info == null)
-                {
-                    return;
-                }
-                if (info.DatabaseName == null)
-                {
-                    return;
-                }
 
                 documents.Clear();
                 GetIssuesWindow().summaryItems.Clear();
@@ -654,23 +615,10 @@ namespace SqlCodeGuard.Addin
                 GetIssuesWindow().GetAnalyser().ResetAbort();
                 GetIssuesWindow().GetAnalyser().TabSize = dtehelper.GetTabSize((DTE)Dte);
 
-                ThreadPool.QueueUserWorkItem(delegate
-                                                 {
-                                                     // The unparseble setting is copied into the reader
-                                                     // settings before the fill starts.
-                                                     GetIssuesWindow().GetAnalyser().dbReader.SqlCodeGuardSettings.unparseble
-                                                         = GetIssuesWindow().unparseble;
-
-
-                                                     GetIssuesWindow().GetAnalyser().Database.Connection.Assign(info);
-                                                     // An exception here is not caught in the delegate,
-                                                     // so it escapes the pool thread.
-                                                     GetIssuesWindow().GetAnalyser().FillDatabase();
-                                                     GetIssuesWindow().SetStatus(string.Empty);
-                                                     GetIssuesWindow().Invoke(
-                                                         new Action(() => GetIssuesWindow().SetControlsEnabled(true)));
-
-                                                 });
+                // The unparseble setting is copied into the reader settings before the fill starts.
+                GetIssuesWindow().GetAnalyser().dbReader.SqlCodeGuardSettings.unparseble
+                    = GetIssuesWindow().unparseble;
+                AnalyseDatabase(info);
             }
             catch (Exception ex)
             {
@@ -679,6 +627,47 @@ namespace SqlCodeGuard.Addin
                 Trace.TraceError(ex.StackTrace);
                 SqlCodeGuardEnvironment.LogException(ex);
             }
+        }
+
+        /// <summary>
+        /// Reads and analyses the connected database on a pool thread.
+        /// </summary>
+        private void AnalyseDatabase(ConnectionInfo connInfo)
+        {
+            ThreadPool.QueueUserWorkItem(delegate
+                                             {
+                                                 try
+                                                 {
+                                                     
+                                                     GetIssuesWindow().GetAnalyser().Database.Connection.Assign(connInfo);
+                                                     GetIssuesWindow().GetAnalyser().FillDatabase();
+                                                     GetIssuesWindow().SetStatus(string.Empty);
+                                                 }
+                                                 catch (Exception ex)
+                                                 {
+                                                     GetIssuesWindow().Invoke(
+                                                         new Action<string, Color>(
+                                                             GetIssuesWindow().SetStatus),
+                                                         new object[]
+                                                             {
+                                                                 string.Format(
+                                                                     "Exception occurred while analyzing database {0}: {1}",
+                                                                     connInfo.DatabaseName, ex.Message),
+                                                                 Color.Red
+                                                             });
+                                                     
+                                                     Trace.TraceError(ex.Message);
+                                                     Trace.TraceError(ex.StackTrace);
+                                                     SqlCodeGuardEnvironment.LogException(ex);
+                                                 }
+                                                 finally
+                                                 {
+                                                     // The controls are re-enabled in finally, so they
+                                                     // come back even after a failure.
+                                                     GetIssuesWindow().Invoke(
+                                                         new Action(() => GetIssuesWindow().SetControlsEnabled(true)));
+                                                 }
+                                             });
         }
 
 

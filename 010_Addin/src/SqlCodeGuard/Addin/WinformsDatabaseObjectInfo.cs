@@ -34,7 +34,8 @@ namespace SqlCodeGuard.Addin
             ReferencedByNode = Node.Nodes.Add(Constants.REFERENCED_BY_NODE_TEXT);
             ReferencedByNode.ImageIndex = -1;
             var refnodeinfo = new SqlCodeGuard.Core.Database.TreeViewNodeInfo(md);
-            // All four action nodes share this one info object, which is pre-marked as filled.
+            // The Referenced-by node and the four action nodes share this one info object, which is
+            // pre-marked as filled.
             refnodeinfo.Filled = true;
             ReferencedByNode.Tag = refnodeinfo;
 
