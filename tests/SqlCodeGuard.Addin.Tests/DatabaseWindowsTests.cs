@@ -27,7 +27,7 @@ namespace SqlCodeGuard.Addin.Tests
             File.WriteAllText(Path.Combine(folder, "shop.sql"),
                 "CREATE TABLE dbo.Orders (OrderId int)\nGO\n" +
                 "CREATE PROCEDURE dbo.AddOrder @id int\nAS\n\tINSERT INTO dbo.Orders (OrderId) VALUES (@id)\n\tIF @id > 1\n\t\tDELETE FROM dbo.Orders\nGO\n" +
-                "CREATE PROCEDURE dbo.Run\nAS\n\tEXEC dbo.AddOrder 1\nGO\n" +
+                "CREATE PROCEDURE dbo.Run\nAS\n\tINSERT INTO Archive.dbo.Orders EXEC dbo.AddOrder 1\nGO\n" +
                 "CREATE TRIGGER dbo.Gone ON dbo.Orders AFTER DELETE\nAS\n\tINSERT INTO Archive.dbo.Orders SELECT OrderId FROM deleted");
             server = new StandInServer(folder, "Shop", "u", "p");
             server.Start();
@@ -135,6 +135,13 @@ namespace SqlCodeGuard.Addin.Tests
             Assert.Equal(new[] { "Referenced by", "dbo.Orders" }, procedure.Nodes.Cast<TreeNode>().Select(n => n.Text));
             procedure.Nodes[0].Expand();
             Assert.Equal(new[] { "dbo.Run" }, procedure.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+            TreeNode outer = tree.Nodes.Cast<TreeNode>().Last().Nodes[0];
+            outer.Expand();
+            Assert.Equal(new[] { "dbo.Gone", "dbo.Run" }, outer.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t));
+            TreeNode table = tree.Nodes[2].Nodes.Cast<TreeNode>().Single(n => n.Text == "dbo.Orders");
+            table.Expand();
+            Assert.Equal(new[] { "Referenced by", "Insert", "Update", "Delete", "DDL" }, table.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            Assert.Equal(new[] { "dbo.AddOrder" }, table.Nodes[3].Nodes.Cast<TreeNode>().Select(n => n.Text));
         }
     }
 }

@@ -121,7 +121,10 @@ namespace SqlCodeGuard.Addin.Tests
             {
                 server.Start();
                 var plugin = new PluginHost(host, new SqlCodeGuard.Ecosystem.Extension());
-                plugin.ReportNode(new ObjectExplorerDatabaseNodeDescriptor { DatabaseName = "Shop", Connection = new ObjectExplorerConnection { ServerName = "127.0.0.1," + server.Port, UserName = "u", Password = "p" } });
+                var connection = new ObjectExplorerConnection { ServerName = "127.0.0.1," + server.Port, UserName = "u", Password = "p" };
+                plugin.ReportNode(new ObjectExplorerNodeDescriptorWithConnection { Connection = connection });
+                Assert.Equal(connection.ServerName, SqlCodeGuard.Ecosystem.Extension.dtehelper.GetActiveWindowConnection().ServerName);
+                plugin.ReportNode(new ObjectExplorerDatabaseNodeDescriptor { DatabaseName = "Shop", Connection = connection });
                 host.RunCommand("switchtodependencies");
                 Dependencies window = host.ToolWindows.Select(w => w.Object).OfType<Dependencies>().Single();
                 ToolStripItem analyze = window.Controls.OfType<ToolStrip>().Single().Items[0];

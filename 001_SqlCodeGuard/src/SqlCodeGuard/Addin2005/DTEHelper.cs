@@ -49,7 +49,7 @@ namespace SqlCodeGuard.Addin2005
                         conn.ServerName = asWithConnection.Connection.ServerName;
                         conn.UserName = asWithConnection.Connection.UserName;
                         conn.UserPassword = asWithConnection.Connection.Password;
-                        conn.DatabaseName = asDatabase.DatabaseName;
+                        conn.DatabaseName = asDatabase != null ? asDatabase.DatabaseName : null;
                         conn.UseTrusted = asWithConnection.Connection.IntegratedSecurity;
                         info = conn;
                     }

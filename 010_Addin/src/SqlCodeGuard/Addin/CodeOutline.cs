@@ -115,9 +115,11 @@ namespace SqlCodeGuard.Addin
       string text = e.Node.Text != null ? e.Node.Text : string.Empty;
       Rectangle bounds = e.Bounds;
 
-      // The brush created for the unselected case is not disposed here.
+      // The brush created for the unselected case is disposed once the background is filled.
       Brush backgroundBrush = ((e.State & TreeNodeStates.Selected) != 0) ? SystemBrushes.Highlight : new SolidBrush(this.treeView.BackColor);
       e.Graphics.FillRectangle(backgroundBrush, bounds);
+      if ((e.State & TreeNodeStates.Selected) == 0)
+        backgroundBrush.Dispose();
 
       int offsetX = 0;
       string rest = text;

@@ -313,10 +313,10 @@ namespace SqlCodeGuard.Addin
         {
             if (InvokeRequired)
             {
-                Invoke(new ProgressHandler(SetProgress), visible, stageName, steps, step);
+                Invoke(new ProgressHandler(SetProgress), visible, stageName, step, steps);
                 return;
             }
-            EditorHost.Dte.StatusBar.Progress(visible, stageName, steps, step);
+            EditorHost.Dte.StatusBar.Progress(visible, stageName, step, steps);
         }
 
         /// <summary>

@@ -525,9 +525,10 @@ namespace SqlCodeGuard.Addin
                                                      }
                                                      catch (Exception ex)
                                                      {
-                                                         // On an exception SetReady(true) is never reached,
-                                                         // so the window stays not-ready.
+                                                         // On an exception the window is made ready again.
                                                          GetDependenciesWindow().SetStatus(ex.ToString(), Color.Red);
+                                                         GetDependenciesWindow().Invoke(new Action(() =>
+                                                                                                 GetDependenciesWindow().SetReady(true)));
                                                          Trace.TraceError(ex.Message);
                                                          Trace.TraceError(ex.StackTrace);
                                                          SqlCodeGuardEnvironment.LogException(ex);
