@@ -36,7 +36,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             var script = new StringBuilder();
             // Each script item is preceded by GO, so the USE line and every statement run as
             // separate batches.
-            script.AppendLine(string.Format("USE [{0}]", databaseName));
+            script.AppendLine(string.Format("USE [{0}]", databaseName.Replace("]", "]]")));
 
             foreach (string scriptItem in scriptItems)
             {

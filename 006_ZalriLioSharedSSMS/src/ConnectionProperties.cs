@@ -31,17 +31,18 @@ namespace ZalriLio.SharedSSMS
 			// Avoid use of Guid.GetHashCode(), as the current implementation can crash SSMS if called early in process initialization.
 			if (IntegratedSecurity)
 			{
-				return ServerName.GetHashCode() ^ DatabaseName.GetHashCode() ^ IntegratedSecurity.GetHashCode();
+				return (ServerName ?? string.Empty).GetHashCode() ^ (DatabaseName ?? string.Empty).GetHashCode() ^ IntegratedSecurity.GetHashCode();
 			}
 
-			return ServerName.GetHashCode() ^ DatabaseName.GetHashCode() ^ IntegratedSecurity.GetHashCode() ^ UserName.GetHashCode() ^ Password.GetHashCode();
+			return (ServerName ?? string.Empty).GetHashCode() ^ (DatabaseName ?? string.Empty).GetHashCode() ^ IntegratedSecurity.GetHashCode() ^ (UserName ?? string.Empty).GetHashCode() ^ (Password ?? string.Empty).GetHashCode();
 		}
 
 		public bool Equals(IConnectionProperties other)
 		{
-			// Equality is decided by hash codes alone, so two different connections whose hashes
-			// collide compare equal. InvalidConnection has null names, so hashing it throws.
-			return GetHashCode() == other.GetHashCode();
+			// The values the hash code reads are compared; user and password only without
+			// integrated security.
+			return other != null && ServerName == other.ServerName && DatabaseName == other.DatabaseName && IntegratedSecurity == other.IntegratedSecurity
+				&& (IntegratedSecurity || (UserName == other.UserName && Password == other.Password));
 		}
 
 		public string ServerName

@@ -309,6 +309,11 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                         curNode = curNode.NextNode;
                     }
                 }
+                else
+                {
+                    // A node without a navigable item, such as a placeholder, is passed over.
+                    curNode = curNode.NextNode;
+                }
             }
             // Gives focus to the tree so the selection is shown as active.
             serverNode.TreeView.Select();

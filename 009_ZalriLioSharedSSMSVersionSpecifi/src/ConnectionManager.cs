@@ -212,6 +212,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific {
 				ServerName = server,
 				ServerType = connectionType.ServerType
 			};
+			ci.AdvancedOptions["DATABASE"] = database;
 
 			//The connection info has to be pushed into the dialog once it is shown, see: http://support.microsoft.com/kb/837340
 			oConnectionDialog.Shown += delegate(object sender, EventArgs args) {

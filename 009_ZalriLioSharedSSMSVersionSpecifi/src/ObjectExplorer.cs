@@ -409,8 +409,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             int depth = 0;
             while (currNode != null)
             {
-                // A node that yields no navigable item is not advanced here, so the loop keeps
-                // testing the same node.
+                // A node that yields no navigable item, such as a placeholder, is passed over.
                 if (TryGetNavigableItem(currNode, out navItem))
                 {
                     var pathItems = navItem.InvariantPath.Split('/');
@@ -444,6 +443,10 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                     {
                         currNode = currNode.NextNode;
                     }
+                }
+                else
+                {
+                    currNode = currNode.NextNode;
                 }
             }
             // Focus moves to the tree after the walk so the selected node is shown as active.

@@ -50,6 +50,9 @@ namespace ZalriLio.SharedSSMS.Ssms2005.Tests
             ObjectExplorerMenuManager.ExplorerMenuItems.Add(item);
             try
             {
+                TreeNode root = ssms.ObjectExplorerTree.Nodes[0];
+                root.Expand();
+                root.Nodes.Insert(0, new TreeNode("Loading..."));
                 OE.Select(new ObjectName(server, "Shop", "dbo", "Customers", 0, SysObjectType.UserTable),
                     "Data Source=" + server + ";Initial Catalog=Shop;User ID=sa2;Password=secret");
                 ssms.ObjectExplorerMenu().MenuItems.Cast<MenuItem>().Single(i => i.Text == "Record").PerformClick();

@@ -81,6 +81,9 @@ namespace ZalriLio.SharedSSMS.R2.Tests
         [Fact]
         public void Select_FindsATriggerUnderItsTable_ThroughTheCatalogue()
         {
+            TreeNode root = ssms.ObjectExplorerTree.Nodes[0];
+            root.Expand();
+            root.Nodes.Insert(0, new TreeNode("Loading..."));
             Select(new ObjectName(server, "Shop", "dbo", "Audit", 0, SysObjectType.Trigger));
 
             Assert.Equal("Server/Databases/Database/UserTables/Table/Triggers/Trigger", selected.Last().Path);
@@ -158,10 +161,24 @@ namespace ZalriLio.SharedSSMS.R2.Tests
             fill.Start();
 
             IConnectionProperties chosen;
-            Assert.True(ConnectionManager.ShowConnectionDialog(null, out chosen, server, null));
+            Assert.True(ConnectionManager.ShowConnectionDialog(null, out chosen, server, "Shop"));
             Assert.Equal(server, chosen.ServerName);
+            Assert.Equal("Shop", chosen.DatabaseName);
             Assert.Equal("sa2", chosen.UserName);
             Assert.False(chosen.IntegratedSecurity);
+        }
+
+        [Fact]
+        public void ConnectionProperties_EqualWhenServerDatabaseAndLoginMatch()
+        {
+            var shop = new ConnectionProperties { ServerName = server, DatabaseName = "Shop", UserName = "sa2", Password = "secret" };
+
+            Assert.True(shop.Equals(new ConnectionProperties(shop)));
+            Assert.False(shop.Equals(new ConnectionProperties(shop) { ServerName = "Shop", DatabaseName = server }));
+            Assert.False(shop.Equals(new ConnectionProperties(shop) { Password = "other" }));
+            Assert.True(new ConnectionProperties(shop) { IntegratedSecurity = true, Password = "other" }.Equals(new ConnectionProperties(shop) { IntegratedSecurity = true }));
+            Assert.False(ConnectionProperties.InvalidConnection.Equals(shop));
+            Assert.Equal(ConnectionProperties.InvalidConnection.GetHashCode(), new ConnectionProperties(ConnectionProperties.InvalidConnection).GetHashCode());
         }
 
         [Fact]

@@ -31,6 +31,9 @@ namespace ZalriLio.SharedSSMS.Tests
             }
             connection.DatabaseName = null;
             Assert.False(connection.IsValid());
+
+            var integrated = new Connection { ServerName = "srv", DatabaseName = "Shop", IntegratedSecurity = true };
+            Assert.Contains("Integrated Security=True", integrated.ConnectionString());
         }
     }
 }

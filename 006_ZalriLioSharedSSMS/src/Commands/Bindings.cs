@@ -372,9 +372,8 @@ namespace ZalriLio.SharedSSMS.Commands
             string name = Path.GetFileName(commands.DTE.FileName);
             string csvFile = string.Format(@"C:\bindings_{0}-{1}.csv", name, commands.DTE.Version);
 
-            // File.OpenWrite does not truncate, so a shorter report leaves the tail of an older
-            // file.
-            using (TextWriter tw = new StreamWriter(File.OpenWrite(csvFile)))
+            // File.Create truncates, so no tail of an older report is left.
+            using (TextWriter tw = new StreamWriter(File.Create(csvFile)))
             {
                 tw.WriteLine("Binding,Command Name");
 

@@ -35,27 +35,29 @@ namespace ZalriLio.SharedSSMS.Commands
                         image16.SetPixel(i, j, vsGrey);
                 }
             }
+            bitmap.Dispose();
             return image16;
         }
 
         /// <summary>
-        /// This loops over the source size, so an image larger than 16x16 makes SetPixel throw.
-        /// Pixels not covered stay zero, which is black, meaning shown.
+        /// Covers the same top-left 16x16 area as PrepareImage. Pixels not covered by a smaller
+        /// source stay zero, which is black, meaning shown.
         /// </summary>
         private static Bitmap PrepareMask(Image image)
         {
             var mask32 = new Bitmap(image);
             var mask16 = new Bitmap(16, 16, PixelFormat.Format24bppRgb);
 
-            for (int i = 0; i < image.Width; i++)
+            for (int i = 0; i < Math.Min(image.Width, mask16.Width); i++)
             {
-                for (int j = 0; j < image.Height; j++)
+                for (int j = 0; j < Math.Min(image.Height, mask16.Height); j++)
                 {
                     Color maskColor = mask32.GetPixel(i, j);
                     Color newColor = maskColor.A < 128 ? Color.White : Color.Black;
                     mask16.SetPixel(i, j, newColor);
                 }
             }
+            mask32.Dispose();
             return mask16;
         }
 
@@ -65,6 +67,7 @@ namespace ZalriLio.SharedSSMS.Commands
             Bitmap mask16 = PrepareMask(image1);
 
             button.Picture = CreatePictureDisp(image16);
+            image16.Dispose();
             // Any failure while setting the mask is swallowed; the button keeps its picture
             // without a mask.
             try
@@ -74,6 +77,7 @@ namespace ZalriLio.SharedSSMS.Commands
             catch (Exception)
             {
             }
+            mask16.Dispose();
         }
 
         private static stdole.StdPicture CreatePictureDisp(Image image)

@@ -22,9 +22,9 @@ namespace ZalriLio.SharedSSMS.Interface
 				DataSource = connectionProperties.ServerName,
 				InitialCatalog = connectionProperties.DatabaseName,
 				IntegratedSecurity = connectionProperties.IntegratedSecurity,
-				UserID = connectionProperties.UserName,
-				Password = connectionProperties.Password,
-				ApplicationName = connectionProperties.ApplicationName,
+				UserID = connectionProperties.UserName ?? string.Empty,
+				Password = connectionProperties.Password ?? string.Empty,
+				ApplicationName = connectionProperties.ApplicationName ?? string.Empty,
 			};
 
 			// The password is part of the returned string whenever one is set.

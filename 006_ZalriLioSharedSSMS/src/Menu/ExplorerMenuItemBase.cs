@@ -40,6 +40,8 @@ namespace ZalriLio.SharedSSMS.Menu
 			int cbString, out TextSize lpSize);
 		[DllImport("Gdi32.dll")]
 		private static extern int SelectObject(int hdc, int hgdiobj);
+		[DllImport("Gdi32.dll")]
+		private static extern bool DeleteObject(IntPtr hObject);
 		[StructLayout(LayoutKind.Sequential)]
 		private struct TextSize
 		{
@@ -80,20 +82,22 @@ namespace ZalriLio.SharedSSMS.Menu
 			Graphics graphics)
 		{
 			IntPtr hdc = graphics.GetHdc();
+			IntPtr font = SystemInformation.MenuFont.ToHfont();
 			TextSize lpSize;
 			try
 			{
 				// hdc.ToInt32 overflows in a 64-bit process because the handles are truncated to
-				// int. The selected font's HFONT is never freed.
-				SelectObject(hdc.ToInt32(),
-					SystemInformation.MenuFont.ToHfont().ToInt32());
+				// int. The menu font's HFONT is deselected after use and freed below.
+				int oldFont = SelectObject(hdc.ToInt32(), font.ToInt32());
 				GetTextExtentPoint32(hdc.ToInt32(), text,
 					text.Length, out lpSize);
+				SelectObject(hdc.ToInt32(), oldFont);
 				return new Size(lpSize.cx, lpSize.cy);
 			}
 			finally
 			{
 				graphics.ReleaseHdc();
+				DeleteObject(font);
 			}
 		}
 
@@ -101,20 +105,22 @@ namespace ZalriLio.SharedSSMS.Menu
 			PointF location, Graphics graphics, bool highlighted)
 		{
 			IntPtr hdc = graphics.GetHdc();
+			IntPtr font = SystemInformation.MenuFont.ToHfont();
 			try
 			{
 				int hex = GetSysColor(highlighted ? c_ColorHighlighttext : c_ColorMenutext);
-				SelectObject(hdc.ToInt32(),
-					SystemInformation.MenuFont.ToHfont().ToInt32());
+				int oldFont = SelectObject(hdc.ToInt32(), font.ToInt32());
 				SetBkMode(hdc.ToInt32(), c_Transparent);
 				SetTextColor(hdc.ToInt32(), hex);
 
 				TextOut(hdc.ToInt32(), (int)location.X, (int)location.Y,
 					text, text.Length);
+				SelectObject(hdc.ToInt32(), oldFont);
 			}
 			finally
 			{
 				graphics.ReleaseHdc();
+				DeleteObject(font);
 			}
 		}
 
@@ -122,10 +128,12 @@ namespace ZalriLio.SharedSSMS.Menu
 		{
 			// The height is one pixel less than the system menu height.
 			e.ItemHeight = SystemInformation.MenuHeight - 1;
-			Image image = new Bitmap(10, 10);
-			Graphics g = Graphics.FromImage(image);
-			SizeF size = MeasureMenuText(ItemText, g);
-			e.ItemWidth = (int)size.Width;
+			using (Image image = new Bitmap(10, 10))
+			using (Graphics g = Graphics.FromImage(image))
+			{
+				SizeF size = MeasureMenuText(ItemText, g);
+				e.ItemWidth = (int)size.Width;
+			}
 		}
 
 		public virtual void OnDraw(object sender, DrawItemEventArgs e)

@@ -49,12 +49,13 @@ namespace ZalriLio.SharedSSMS.ObjectExplorer
 
 		public override int GetHashCode()
 		{
-			return Server.GetHashCode() ^ Database.GetHashCode() ^ Schema.GetHashCode() ^ Object.GetHashCode() ^ ((int)ID) ^ ((int)Type);
+			return (Server ?? string.Empty).GetHashCode() ^ (Database ?? string.Empty).GetHashCode() ^ (Schema ?? string.Empty).GetHashCode() ^ (Object ?? string.Empty).GetHashCode() ^ ((int)ID) ^ ((int)Type);
 		}
 
 		public override bool Equals(object obj)
 		{
-		    return (GetHashCode() == obj.GetHashCode());
+		    var other = obj as ObjectName;
+		    return other != null && Server == other.Server && Database == other.Database && Schema == other.Schema && Object == other.Object && ID == other.ID && Type == other.Type;
 		}
 	}
 }

@@ -737,20 +737,18 @@ namespace ZalriLio.SharedSSMS.Util
              * Otherwise we will end up with a random dll floating about in TaskBarBuddy's dir which someone might decide to pick up.
              */
             string s = System.IO.Path.Combine(dir, requestedAssemblyName.Name + ".dll");
-            // LoadFrom runs before the identity check. An assembly that does not match is still
-            // loaded into the domain, and false is returned.
+            // The identity is read from the file before LoadFrom, so an assembly that does not
+            // match is never loaded into the domain.
             if (System.IO.File.Exists(s))
             {
-                Assembly loadedAssembly = Assembly.LoadFrom(s);
-
-                AssemblyName foundAssemblyName = loadedAssembly.GetName();
+                AssemblyName foundAssemblyName = AssemblyName.GetAssemblyName(s);
 
                 // FullName compares name, version, culture and public key token, so a file with
                 // the same name but a different version or key is rejected.
                 if (foundAssemblyName.FullName == requestedAssemblyName.FullName)
                 {
                     /*we matched*/
-                    assembly = loadedAssembly;
+                    assembly = Assembly.LoadFrom(s);
                     return true;
                 }
             }
