@@ -21,7 +21,7 @@ namespace ZalriLio.SharedSSMS
 		{
 			//Get the SSMS MainWindow as a IWin32Window, which .NET uses to parent form windows
 
-		    var hwnd = ((_DTE)dte).MainWindow.HWnd;
+		    var hwnd = dte.MainWindow.HWnd;
 		    // Wraps the existing main window handle; the window is not created here, so this
 		    // object does not own its lifetime.
 		    AssignHandle(hwnd);

@@ -67,8 +67,7 @@ namespace ZalriLio.SharedSSMS.Commands
             // Prefers the localised name once it is known. If a strategy returned null, the
             // English name is used again.
             var newScope = this.LocalisedScopeName ?? this.EnglishScopeName;
-            var ret = SetScopeQualifier(binding, newScope);
-            return ret;
+            return SetScopeQualifier(binding, newScope);
         }
 
         public bool Localise()

@@ -223,9 +223,7 @@ namespace ZalriLio.SharedSSMS.Commands
             if (binding == null)
                 return null;
 
-            var info = GetScopeForBinding(binding);
-            var ret = info.QualifyBinding(binding);
-            return ret;
+            return GetScopeForBinding(binding).QualifyBinding(binding);
         }
 
         public static IEnumerable<string> GetBindingStrings(Command dteCommand)

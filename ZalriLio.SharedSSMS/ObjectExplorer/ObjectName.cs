@@ -1,4 +1,3 @@
-using System;
 using ZalriLio.Shared.Utils.SmartAssembly;
 
 namespace ZalriLio.SharedSSMS.ObjectExplorer
@@ -44,7 +43,7 @@ namespace ZalriLio.SharedSSMS.ObjectExplorer
 		[DoNotCaptureVariables]
 		public override string ToString()
 		{
-		    return string.Format("[{0}].[{1}].[{2}].[{3}]", new Object[] { Server, Database, Schema, Object });
+		    return string.Format("[{0}].[{1}].[{2}].[{3}]", Server, Database, Schema, Object);
 		}
 
 		public override int GetHashCode()

@@ -59,11 +59,7 @@ namespace ZalriLio.SharedSSMS.QueryWindowContextMenu
 
         public CommandBar ZalriLioToolbar
         {
-            get
-            {
-                var toolbar = GetOrCreateToolBar("ZalriLio");
-                return toolbar;
-            }
+            get { return GetOrCreateToolBar("ZalriLio"); }
         }
 
         public CommandBar ToolsMenu
@@ -73,15 +69,14 @@ namespace ZalriLio.SharedSSMS.QueryWindowContextMenu
                 // Reads the Tools popup from the main menu. The cast fails if that control is not
                 // a popup.
                 CommandBarControl toolsMenu = MainMenu.Controls["Tools"];
-                var commandBar = ((CommandBarPopup) toolsMenu).CommandBar;
-                return commandBar;
+                return ((CommandBarPopup) toolsMenu).CommandBar;
             }
         }
 
         private CommandBar GetOrCreateToolBar(string menuName)
         {
             // SingleOrDefault throws if two bars share the name.
-            var result = (CommandBar) CommandBars.Cast<object>().SingleOrDefault(commandBar => ((CommandBar) commandBar).Name == menuName);
+            var result = CommandBars.Cast<CommandBar>().SingleOrDefault(commandBar => commandBar.Name == menuName);
 
             if (result == null)
             {
