@@ -81,7 +81,7 @@ namespace ZalriLio.SharedSSMS.QueryWindowContextMenu
             if (result == null)
             {
                 // Create the toolbar
-                result = CommandBars.Add("ZalriLio", MsoBarPosition.msoBarTop, null, false);
+                result = CommandBars.Add(menuName, MsoBarPosition.msoBarTop, null, false);
                 result.Visible = true;
                 result.RowIndex = 2;
             }
