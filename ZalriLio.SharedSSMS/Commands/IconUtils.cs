@@ -61,10 +61,10 @@ namespace ZalriLio.SharedSSMS.Commands
             return mask16;
         }
 
-        public static void SetControlPicture(CommandBarButton button, Image image1)
+        public static void SetControlPicture(CommandBarButton button, Image image)
         {
-            Bitmap image16 = PrepareImage(image1, s_VSMenucolor);
-            Bitmap mask16 = PrepareMask(image1);
+            Bitmap image16 = PrepareImage(image, s_VSMenucolor);
+            Bitmap mask16 = PrepareMask(image);
 
             button.Picture = CreatePictureDisp(image16);
             image16.Dispose();
