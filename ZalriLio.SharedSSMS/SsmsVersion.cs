@@ -4,13 +4,11 @@ namespace ZalriLio.SharedSSMS
     /// Mapping directly to VersionSpecific assemblies, so that we can
     /// pick the correct one.
     /// If you add to this list, update SharedSsmsObjectFactory's list accordingly.
+    /// Each value is a key in the factory's map to an assembly name. A value left out of that
+    /// map throws when it is resolved.
     /// </summary>
     public enum SsmsVersion
     {
-        /// <summary>
-        /// Each value is a key in the factory's map to an assembly name. A value left out of that
-        /// map throws when it is resolved.
-        /// </summary>
         Ssms2005rtm,
         Ssms2005sp2,
         Ssms2008,

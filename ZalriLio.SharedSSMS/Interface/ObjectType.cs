@@ -2,13 +2,11 @@ namespace ZalriLio.SharedSSMS.Interface
 {
     /// <summary>
     /// Mapped to SMO ObjectType
+    /// The names follow SMO ObjectType. An underscore separates a general kind from its
+    /// subtype.
     /// </summary>
     public enum ObjectType
     {
-        /// <summary>
-        /// The names follow SMO ObjectType. An underscore separates a general kind from its
-        /// subtype.
-        /// </summary>
         Assembly,
         AsymmetricKey,
         Certificate,

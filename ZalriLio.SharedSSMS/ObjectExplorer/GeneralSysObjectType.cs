@@ -1,10 +1,10 @@
 namespace ZalriLio.SharedSSMS.ObjectExplorer
 {
+	/// <summary>
+	/// A coarse grouping with Other as the fallback for anything unmatched.
+	/// </summary>
 	public enum GeneralSysObjectType
 	{
-		/// <summary>
-		/// A coarse grouping with Other as the fallback for anything unmatched.
-		/// </summary>
 		Table,
 		View,
 		Procedure,

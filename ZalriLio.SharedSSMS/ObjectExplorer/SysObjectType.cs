@@ -4,13 +4,11 @@ namespace ZalriLio.SharedSSMS.ObjectExplorer
     /// 1:1 mapping with the object explorer sys_object_type - this is the
     /// Image Index that the node gets assigned when SS generates it - it's a 
     /// great help when determining what the nature of the object is.
+    /// The order is kept deliberately because each member maps to an image index. Inserting a
+    /// value shifts every mapping after it.
     /// </summary>
     public enum SysObjectType
     {
-        /// <summary>
-        /// The order is kept deliberately because each member maps to an image index. Inserting a
-        /// value shifts every mapping after it.
-        /// </summary>
         Unknown,
 
         UserTable,
