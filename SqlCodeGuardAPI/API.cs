@@ -377,10 +377,10 @@ namespace SqlCodeGuardAPI
         /// </summary>
         public List<Issue> GetIssues(string script, out bool unparsed)
         {
-            var inamesList = analyser.GetIssues(script, out unparsed);
+            var issues = analyser.GetIssues(script, out unparsed);
             var ret = new List<Issue>();
 
-            foreach (var x in inamesList)
+            foreach (var x in issues)
             {
                 ret.Add(new Issue
                     {
