@@ -228,12 +228,11 @@ namespace SqlCodeGuardAPI
         }
 
         /// <summary>
-        /// The core callback's arguments are forwarded in the order current, total, whatever the
-        /// names in OnReadObjectEventDelegate say.
+        /// The core callback's arguments are forwarded in the order they come: total, then current.
         /// </summary>
-        private void RaiseReadObject(SqlCodeGuard.Core.Database.Database db, SqlCodeGuard.Core.Database.DatabaseObject obj, int current, int total)
+        private void RaiseReadObject(SqlCodeGuard.Core.Database.Database db, SqlCodeGuard.Core.Database.DatabaseObject obj, int total, int current)
         {
-            if (OnReadObject != null) OnReadObject(ConvertObject(obj), current, total);
+            if (OnReadObject != null) OnReadObject(ConvertObject(obj), total, current);
         }
 
         private void RaiseLoadComplete()
