@@ -27,16 +27,14 @@ namespace SqlCodeGuardAPI
             // Core callbacks go to the private Raise methods, which convert each object before
             // passing it on. Those methods read the public handlers at call time, so handlers may
             // be assigned after construction.
-            var a = new SqlCodeGuard.Core.CodeGuardAnalyser();
-            a.OnAnalyseComplete = RaiseAnalyseComplete;
+            analyser = new SqlCodeGuard.Core.CodeGuardAnalyser();
+            analyser.OnAnalyseComplete = RaiseAnalyseComplete;
            
-            a.OnModuleProcessed = RaiseModuleProcessed;
-            a.OnModuleProcessing = RaiseModuleProcessing;
+            analyser.OnModuleProcessed = RaiseModuleProcessed;
+            analyser.OnModuleProcessing = RaiseModuleProcessing;
 
-            a.Database.OnLoadComplete = RaiseLoadComplete;
-            a.Database.OnReadObject = RaiseReadObject;
-
-            analyser = a;
+            analyser.Database.OnLoadComplete = RaiseLoadComplete;
+            analyser.Database.OnReadObject = RaiseReadObject;
         }
 
         public delegate void OnReadObjectEventDelegate(DatabaseObject obj, int total, int current);
@@ -208,8 +206,7 @@ namespace SqlCodeGuardAPI
             if (!analyser.Database.Objects.ContainsKey(objectname.ToLower()))
                 return string.Empty;
 
-            var text = analyser.Database.Objects[objectname.ToLower()].ToSql();
-            return text;
+            return analyser.Database.Objects[objectname.ToLower()].ToSql();
         }
 
         /// <summary>
@@ -217,14 +214,12 @@ namespace SqlCodeGuardAPI
         /// </summary>
         private DatabaseObject ConvertObject(SqlCodeGuard.Core.Database.DatabaseObject o)
         {
-            var x = new DatabaseObject
+            return new DatabaseObject
             {
                 HaveUnparsed = o.HaveUnparsed,
                 ObjectName = o.Name.ThreePartName,
                 ObjectType = o.Type
             };
-
-            return x;
         }
 
         /// <summary>
@@ -297,8 +292,7 @@ namespace SqlCodeGuardAPI
         /// </summary>
         public void LoadSettings(string filename)
         {
-            var set = SqlCodeGuard.Core.SqlCodeGuardSettings.Load(filename);
-            analyser.Settings.CopyFrom(set);
+            analyser.Settings.CopyFrom(SqlCodeGuard.Core.SqlCodeGuardSettings.Load(filename));
             analyser.ResetProcessors();
         }
 
@@ -348,7 +342,7 @@ namespace SqlCodeGuardAPI
         {
             foreach (var i in analyser.IssueList)
             {
-                var isu = new Issue
+                yield return new Issue
                 {
                     Column = i.Column,
                     ErrorCode = i.ErrorCode,
@@ -365,8 +359,6 @@ namespace SqlCodeGuardAPI
                     DatabaseObjectType = i.DatabaseObject.Type
 
                 };
-
-                yield return isu;
             }
         }
 
