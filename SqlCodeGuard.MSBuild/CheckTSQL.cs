@@ -50,8 +50,8 @@ namespace SqlCodeGuard.MSBuild
                 foreach (string file in System.IO.Directory.GetFiles(sPath, "*.sql", System.IO.SearchOption.AllDirectories))
                 {
                     string sql = LoadFile(file);
-                    bool bRelevant;
-                    var issues = codeGuard.GetIssues(sql, out bRelevant);
+                    bool bUnparsed;
+                    var issues = codeGuard.GetIssues(sql, out bUnparsed);
                     int iErrors = 0;
                     int iWarns = 0;
                     // The file element is written only for files with problems; line 72 uses the
