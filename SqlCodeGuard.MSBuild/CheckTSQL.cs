@@ -35,7 +35,7 @@ namespace SqlCodeGuard.MSBuild
                 OutFile = OutFile ?? "";
                 codeGuard.IncludeIssue(Issues);
                 codeGuard.ExcludeIssue(ExcludeIssues);
-                // Only WARNING-severity problems are logged further down, so this type is forced
+                // Only Warning-severity problems are logged further down, so this type is forced
                 // to that severity to make it reach the build log.
                 codeGuard.SetIssueSeverity("CGUNP", SqlCodeGuardAPI.IssueSeverityEnum.Warning);
 
@@ -54,8 +54,8 @@ namespace SqlCodeGuard.MSBuild
                     var issues = codeGuard.GetIssues(sql, out bUnparsed);
                     int iErrors = 0;
                     int iWarns = 0;
-                    // The file element is written only for files with problems; line 72 uses the
-                    // same test, so opening and closing tags always pair up.
+                    // The file element is written only for files with problems; its closing tag below
+                    // uses the same test, so opening and closing tags always pair up.
                     if (issues.Count != 0 && outStream != null)
                         outStream.WriteLine(string.Format("\t<file fullname=\"{0}\" name=\"{1}\">", file, System.IO.Path.GetFileName(file)));
                     foreach (var issue in issues)
