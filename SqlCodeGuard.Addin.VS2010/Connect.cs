@@ -19,17 +19,17 @@ namespace SqlCodeGuard.Addin.VS2010
     
     public partial class Connect : IDTCommandTarget, IDTExtensibility2
     {
+        private DTE2 _dte;
+        private AddIn _addInInstance;
         /// <summary>
         /// Path of the settings file last loaded into the analyser. It is compared on every check
         /// so the file is only reloaded when the source changes.
         /// </summary>
-        private DTE2 _dte;
-        private AddIn _addInInstance;
+        private string _projectDir = string.Empty;
         /// <summary>
         /// Label passed to the settings dialog: the project name when a project settings file is
         /// used, otherwise "Solution folders".
         /// </summary>
-        private string _projectDir = string.Empty;
         private string _project = string.Empty;
         private ErrorListProvider _errorList;
         private CodeGuardAnalyser _analyzer;
