@@ -25,12 +25,12 @@ namespace SqlCodeGuard.Addin.VS2010
         /// Path of the settings file last loaded into the analyser. It is compared on every check
         /// so the file is only reloaded when the source changes.
         /// </summary>
-        private string _projectDir = string.Empty;
+        private string _settingsPath = string.Empty;
         /// <summary>
         /// Label passed to the settings dialog: the project name when a project settings file is
         /// used, otherwise "Solution folders".
         /// </summary>
-        private string _project = string.Empty;
+        private string _settingsLabel = string.Empty;
         private ErrorListProvider _errorList;
         private CodeGuardAnalyser _analyzer;
         
@@ -193,7 +193,7 @@ namespace SqlCodeGuard.Addin.VS2010
             Errors.Show();
             
             TextDocument doc = GetActiveTextDocument();
-            bool impact = false;
+            bool unparsed = false;
 
             if (doc != null)
             {
@@ -212,7 +212,7 @@ namespace SqlCodeGuard.Addin.VS2010
                     // time. The finally block resumes it even if GetIssues throws.
                     Errors.SuspendRefresh();
 
-                    foreach (Issue issue in GetAnalyser().GetIssues(code, out impact))
+                    foreach (Issue issue in GetAnalyser().GetIssues(code, out unparsed))
                     {
                         Microsoft.VisualStudio.Shell.Task t = new Microsoft.VisualStudio.Shell.Task();
                         t.Category = TaskCategory.BuildCompile;
@@ -257,7 +257,7 @@ namespace SqlCodeGuard.Addin.VS2010
                     // A project-folder settings file wins only if it exists. Otherwise the path is
                     // cleared so the user-profile file is used.
                     if (File.Exists(configPath))
-                        _project = item.ContainingProject.Name;
+                        _settingsLabel = item.ContainingProject.Name;
                     else
                         configPath = string.Empty;
                 }
@@ -268,17 +268,17 @@ namespace SqlCodeGuard.Addin.VS2010
                 // Fallback under the roaming application data folder, e.g. ...\AppData\Roaming\SQL
                 // Code Guard\CodeGuard.Settings.xml.
                 configPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\SQL Code Guard\CodeGuard.Settings.xml";
-                _project = "Solution folders";
+                _settingsLabel = "Solution folders";
             }
 
             // Settings are reloaded only when the chosen path differs from the last one. Edits to
             // the same file are not picked up until the path changes.
-            if (_projectDir != configPath)
+            if (_settingsPath != configPath)
             {
-                _projectDir = configPath;
+                _settingsPath = configPath;
                 // Values are copied into the existing Settings object rather than replacing it, so
                 // holders of that object see the new values.
-                _analyzer.Settings.CopyFrom(SqlCodeGuardSettings.Load(_projectDir));
+                _analyzer.Settings.CopyFrom(SqlCodeGuardSettings.Load(_settingsPath));
             }
         }
 
@@ -304,9 +304,9 @@ namespace SqlCodeGuard.Addin.VS2010
             try
             {
                 // The settings source is resolved first so the dialog edits the file that applies
-                // to the active document, labelled with _project.
+                // to the active document, labelled with _settingsLabel.
                 CheckSolutionLevelSettings();
-                GetAnalyser().SelectIssues(true, _project);
+                GetAnalyser().SelectIssues(true, _settingsLabel);
  
             }
             catch (System.Exception ee)
