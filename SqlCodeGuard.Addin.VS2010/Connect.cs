@@ -223,12 +223,11 @@ namespace SqlCodeGuard.Addin.VS2010
                         // after another window becomes active.
                         t.Document = _dte.Application.ActiveDocument.FullName;
 
-                        Task tsk = t;
                         // Every task shares one handler, which reads the target file and position
                         // from the sender.
-                        tsk.Navigate += new EventHandler(t_Navigate);
+                        t.Navigate += new EventHandler(t_Navigate);
 
-                        Errors.Tasks.Add(tsk);
+                        Errors.Tasks.Add(t);
                     }
                 }
                 finally
