@@ -45,13 +45,12 @@ namespace SqlCodeGuard.Addin2005
                     var asDatabase = _extension.selectedNode as ZalriLio.SIPFrameworkShared.ObjectExplorerDatabaseNodeDescriptor;
                     if (asWithConnection != null)
                     {
-                        ConnectionInfo conn = new ConnectionInfo();
-                        conn.ServerName = asWithConnection.Connection.ServerName;
-                        conn.UserName = asWithConnection.Connection.UserName;
-                        conn.UserPassword = asWithConnection.Connection.Password;
-                        conn.DatabaseName = asDatabase != null ? asDatabase.DatabaseName : null;
-                        conn.UseTrusted = asWithConnection.Connection.IntegratedSecurity;
-                        info = conn;
+                        info = new ConnectionInfo();
+                        info.ServerName = asWithConnection.Connection.ServerName;
+                        info.UserName = asWithConnection.Connection.UserName;
+                        info.UserPassword = asWithConnection.Connection.Password;
+                        info.DatabaseName = asDatabase != null ? asDatabase.DatabaseName : null;
+                        info.UseTrusted = asWithConnection.Connection.IntegratedSecurity;
                     }
                 }
                 return info;

@@ -121,12 +121,11 @@ namespace SqlCodeGuard.Ecosystem
             _dte = _provider.SsmsDte2;
             dtehelper = new SqlCodeGuard.Addin2005.DTEHelper(this);
 
-            SqlCodeGuard.Addin.WindowManager manager = new SqlCodeGuard.Addin.WindowManager((DTE2)_dte, (AddIn)_provider.SsmsAddinInstance);
-            manager.dtehelper = dtehelper;
+            windowManager = new SqlCodeGuard.Addin.WindowManager((DTE2)_dte, (AddIn)_provider.SsmsAddinInstance);
+            windowManager.dtehelper = dtehelper;
             // SSMSVersion is not assigned in this class, so the manager receives whatever value it
             // holds when OnLoad runs.
-            manager.ssmSversion = SSMSVersion;
-            windowManager = manager;
+            windowManager.ssmSversion = SSMSVersion;
 
             if (_provider == null)
                 throw new ArgumentException();
