@@ -55,7 +55,7 @@ namespace SqlCodeGuard.Addin2005
                 }
                 return info;
             }
-            catch (Exception exc)
+            catch (Exception)
             {
 
                 return null;
