@@ -273,17 +273,17 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             INavigableItem mssqlServerNode;
             if (serverFolder.TryGetNavigableItem(out mssqlServerNode))
             {
-                IList<INavigableItem> children2 = mssqlServerNode.GetChildren(ItemScope.Immediates);
+                IList<INavigableItem> serverChildren = mssqlServerNode.GetChildren(ItemScope.Immediates);
                 foreach (INavigableItem serverItem in
-                    children2.Where(i => i.Context.InvariantName == "Databases"))
+                    serverChildren.Where(i => i.Context.InvariantName == "Databases"))
                 {
                     IList<INavigableItem> children = serverItem.GetChildren(ItemScope.Immediates);
                     // Only static folders named "SystemDatabases" under "Databases" are opened;
                     // both the type name and the invariant name have to match.
-                    foreach (INavigableItem ekInfo in children.Where(i => i.GetType().Name == "StaticNavigableItem"
+                    foreach (INavigableItem systemDatabasesFolder in children.Where(i => i.GetType().Name == "StaticNavigableItem"
                         && i.Context.InvariantName == "SystemDatabases"))
                     {
-                        IList<INavigableItem> dbChildren = ekInfo.GetChildren(ItemScope.Immediates);
+                        IList<INavigableItem> dbChildren = systemDatabasesFolder.GetChildren(ItemScope.Immediates);
 
                         foreach (INavigableItem dbInfo in
                             dbChildren.Where(i => i.GetType().Name == "DatabaseNavigableItem"))
