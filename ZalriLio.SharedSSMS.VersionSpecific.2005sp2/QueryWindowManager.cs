@@ -22,12 +22,12 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
     public class QueryWindowManager : IQueryWindowManager
     {
         /// <summary>
-        /// Selection element ids passed to IVsMonitorSelection.GetCurrentElementValue. Id 1 gives
-        /// the frame that currently has focus, which may be a tool window. Id 2 gives the active
-        /// document frame.
+        /// Selection element ids passed to IVsMonitorSelection.GetCurrentElementValue. The window
+        /// frame is the frame that currently has focus, which may be a tool window; the document
+        /// frame is the active document frame.
         /// </summary>
-        const uint WindowFrameElementId = 1;
-        const uint DocumentFrameElementId = 2;
+        const uint WindowFrameElementId = (uint)VSConstants.VSSELELEMID.SEID_WindowFrame;
+        const uint DocumentFrameElementId = (uint)VSConstants.VSSELELEMID.SEID_DocumentFrame;
 
         public TextWriter CreateNewQueryWindow(DTE2 application, IConnectionProperties connectionProperties, String scriptName,
                                                Control control, NameGenerationStrategy nameGenerationStrategy)
