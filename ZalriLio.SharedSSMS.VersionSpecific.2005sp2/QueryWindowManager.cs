@@ -158,9 +158,9 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 
         static TextReader GetQueryWindowContents(IVsCodeWindow vsCodeWindow)
         {
-            IVsTextLines docView;
-            vsCodeWindow.GetBuffer(out docView);
-            return new ExistingQueryReader(docView);
+            IVsTextLines docData;
+            vsCodeWindow.GetBuffer(out docData);
+            return new ExistingQueryReader(docData);
         }
 
         static String GetQueryWindowAllText(IVsCodeWindow vsCodeWindow)
@@ -321,15 +321,15 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 
         static IVsWindowFrame GetWindowFrame(DTE2 application, uint frameId)
         {
-            Object framex;
+            Object frame;
             var selectionServiceObject = ServiceProvider.GetService(application, typeof(IVsMonitorSelection), typeof(IVsMonitorSelection));
             var selectionService = selectionServiceObject as IVsMonitorSelection;
             if (selectionService == null) throw new SsmsIntegrationException("Selection service is not available");
-            selectionService.GetCurrentElementValue(frameId, out framex);
-            if (framex == null)
+            selectionService.GetCurrentElementValue(frameId, out frame);
+            if (frame == null)
                 throw new SsmsIntegrationException("Active window frame for " + frameId + " not available");
 
-            return (IVsWindowFrame) framex;
+            return (IVsWindowFrame) frame;
         }
     }
 
