@@ -43,7 +43,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             // If more than one window matches, the last one enumerated is used, because every
             // match overwrites the captured pair.
             T capturedControl = default(T);
-            var capturedDocument = (Document) null;
+            Document capturedDocument = null;
             ForEachAugmentedWindow<T>(application, (control, document) =>
                                                        {
                                                            if (doesWindowMatch(control))
@@ -167,8 +167,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
         {
             IVsTextLines docData;
             vsCodeWindow.GetBuffer(out docData);
-            var result = (new ExistingQueryReader(docData)).ReadToEnd();
-            return result;
+            return new ExistingQueryReader(docData).ReadToEnd();
         }
 
         static String GetQueryWindowSelected(IVsCodeWindow vsCodeWindow)
@@ -322,8 +321,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
         static IVsWindowFrame GetWindowFrame(DTE2 application, uint frameId)
         {
             Object frame;
-            var selectionServiceObject = ServiceProvider.GetService(application, typeof(IVsMonitorSelection), typeof(IVsMonitorSelection));
-            var selectionService = selectionServiceObject as IVsMonitorSelection;
+            var selectionService = ServiceProvider.GetService(application, typeof(IVsMonitorSelection), typeof(IVsMonitorSelection)) as IVsMonitorSelection;
             if (selectionService == null) throw new SsmsIntegrationException("Selection service is not available");
             selectionService.GetCurrentElementValue(frameId, out frame);
             if (frame == null)
