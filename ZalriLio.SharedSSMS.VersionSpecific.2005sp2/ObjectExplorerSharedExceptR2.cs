@@ -98,10 +98,9 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                         INavigableItem serverNavigableItem;
                         // A root counts only if its text contains "SQL Server" but not "SQL Server
                         // Compact"; other server types in the tree are skipped.
-                        if (TryGetNavigableItem(hierarchy.Root, out serverNavigableItem) && ((TreeNode)hierarchy.Root).Text.Contains("SQL Server") && !((TreeNode)hierarchy.Root).Text.Contains("SQL Server Compact"))
+                        if (TryGetNavigableItem(hierarchy.Root, out serverNavigableItem) && hierarchy.Root.Text.Contains("SQL Server") && !hierarchy.Root.Text.Contains("SQL Server Compact"))
                         {
-                            IObjectExplorerNodeWithAssociatedConnection serverNode = ConvertServerNode(serverNavigableItem.Context);
-                            yield return serverNode;
+                            yield return ConvertServerNode(serverNavigableItem.Context);
                         }
                     }
                 }
@@ -251,9 +250,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                 // changed.
                 connProp = new ConnectionProperties(connProp) {DatabaseName = dbNode.Name};
 
-                var dbNodeImpl = new ObjectExplorerDatabaseNode(connProp);
-                    
-                return dbNodeImpl;
+                return new ObjectExplorerDatabaseNode(connProp);
             }
             return null;
         }
@@ -275,7 +272,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             string[] keywords = path.Split('/');
 
             INavigableItem navigableItem;
-            TreeNode serverNode = servHierarchy.Root as TreeNode;
+            TreeNode serverNode = servHierarchy.Root;
             int keywordIdx = 0;
             for(TreeNode curNode = serverNode; curNode != null; )
             {
