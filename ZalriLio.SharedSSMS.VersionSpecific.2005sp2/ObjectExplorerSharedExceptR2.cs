@@ -229,9 +229,9 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             if (TryGetNavigableItem(explorerHierarchy.Root, out serverNavigableItem))
             {
                 IConnectionProperties connProperties;
-                bool s = ConnectionManager.TryConvertConnectionPropertiesFromSqlConnectionInfoWithConnection(
+                bool success = ConnectionManager.TryConvertConnectionPropertiesFromSqlConnectionInfoWithConnection(
                     serverNavigableItem.Context.Connection, out connProperties);
-                if (s && svrNode.ConnectionProperties.Equals(connProperties))
+                if (success && svrNode.ConnectionProperties.Equals(connProperties))
                 {
                     return true;
                 }
@@ -356,11 +356,11 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
                     if (TryGetNavigableItem(explorerHierarchy.Root, out serverNavigableItem))
                     {
                         IConnectionProperties conn;
-                        bool s = ConnectionManager.TryConvertConnectionPropertiesFromSqlConnectionInfoWithConnection(
+                        bool success = ConnectionManager.TryConvertConnectionPropertiesFromSqlConnectionInfoWithConnection(
                              serverNavigableItem.Context.Connection, out conn);
                         // The first hierarchy with the same server and user wins; null is returned
                         // when none match.
-                        if (s && UseSameServerAndUser(connProp, conn))
+                        if (success && UseSameServerAndUser(connProp, conn))
                         {
                             return explorerHierarchy;
                         }
