@@ -60,7 +60,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 			using (ProjectWithZalriLioNameGenerator projectWithZalriLioNameGenerator = new ProjectWithZalriLioNameGenerator(externalFiles, nameGenerationStrategy))
 			{
 				ScriptFactory scriptFactory = ScriptFactory.Instance;
-				scriptFactory.CreateNewQueryFromTemplate(GetTemplatePath(application), (IVsProject) projectWithZalriLioNameGenerator, connection, null, scriptName, (object) connection, out oQueryEditor);
+				scriptFactory.CreateNewQueryFromTemplate(GetTemplatePath(application), projectWithZalriLioNameGenerator, connection, null, scriptName, connection, out oQueryEditor);
 				Aver.NotNull(oQueryEditor, "SSMS should have created a new query window");
 			}
 			var control2 = (Control) oQueryEditor;
@@ -169,14 +169,13 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 			m_TextBuffer.LockBuffer();
 			try
 			{
-				IVsTextLines tb = m_TextBuffer;
 				int lastLine;
-				tb.GetLineCount(out lastLine);
+				m_TextBuffer.GetLineCount(out lastLine);
 				int length;
-				tb.GetLengthOfLine(lastLine - 1, out length);
+				m_TextBuffer.GetLengthOfLine(lastLine - 1, out length);
 
 				object oPoint;
-				tb.CreateEditPoint(lastLine - 1, length, out oPoint);
+				m_TextBuffer.CreateEditPoint(lastLine - 1, length, out oPoint);
 				EditPoint point = (EditPoint)oPoint;
 				point.Insert(value);
 
