@@ -63,15 +63,15 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 				scriptFactory.CreateNewQueryFromTemplate(GetTemplatePath(application), projectWithZalriLioNameGenerator, connection, null, scriptName, connection, out oQueryEditor);
 				Aver.NotNull(oQueryEditor, "SSMS should have created a new query window");
 			}
-			var control2 = (Control) oQueryEditor;
-			ReportChildControls(control2);
+			var editorControl = (Control) oQueryEditor;
+			ReportChildControls(editorControl);
 			if (control != null)
 			{
 				control.Dock = DockStyle.Top;
-				control2.Controls.Add(control);
+				editorControl.Controls.Add(control);
 				// Index 1 places the control just after the editor's first child instead of at the
 				// end of the control order.
-				control2.Controls.SetChildIndex(control,1);
+				editorControl.Controls.SetChildIndex(control,1);
 			}
 
 			return (IVsCodeWindow) oQueryEditor;
