@@ -132,8 +132,8 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 		}
 
 		/// <summary>
-		/// Bit 4 of the buffer state flags is the dirty flag; the setter changes only that bit and
-		/// keeps the others.
+		/// BSF_MODIFIED of the buffer state flags is the dirty flag; the setter changes only that bit
+		/// and keeps the others.
 		/// </summary>
 		public bool Dirty
 		{
@@ -141,7 +141,7 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 			{
 				uint i;
 				m_TextBuffer.GetStateFlags(out i);
-				return ((i & 4u) != 0);
+				return ((i & (uint)BUFFERSTATEFLAGS.BSF_MODIFIED) != 0);
 			}
 			set
 			{
@@ -150,11 +150,11 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
 
 				if (value)
 				{
-					flags |= 4u;
+					flags |= (uint)BUFFERSTATEFLAGS.BSF_MODIFIED;
 				}
 				else
 				{
-					flags &= ~4u;
+					flags &= ~(uint)BUFFERSTATEFLAGS.BSF_MODIFIED;
 				}
 				m_TextBuffer.SetStateFlags(flags);
 			}
