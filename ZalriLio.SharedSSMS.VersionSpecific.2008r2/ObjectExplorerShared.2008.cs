@@ -386,8 +386,8 @@ namespace ZalriLio.SharedSSMS.VersionSpecific
             INodeInformation context = node;
             while (context != null)
             {
-                object folderType = context["UniqueName"];
-                switch ((string) folderType)
+                object uniqueName = context["UniqueName"];
+                switch ((string) uniqueName)
                 {
                     case "SystemDatabases8090":
                         return true;
