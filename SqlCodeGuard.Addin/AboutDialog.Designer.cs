@@ -7,7 +7,8 @@ using System.Windows.Forms;
 internal sealed partial class AboutDialog
 {
   /// <summary>
-  /// Shows the About dialog modally (the Code Outline's Keys button).
+  /// Shows the About dialog modally (the Code Outline's Keys button and the Dependencies window's
+  /// Reload button).
   /// </summary>
   internal static void ShowAboutDialog()
   {
@@ -15,14 +16,6 @@ internal sealed partial class AboutDialog
     {
       dialog.ShowDialog();
     }
-  }
-
-  /// <summary>
-  /// The Dependencies window's Reload button; it shows the About dialog too.
-  /// </summary>
-  internal static void lb()
-  {
-    ShowAboutDialog();
   }
 
   /// <summary>

@@ -577,7 +577,7 @@ namespace SqlCodeGuard.Addin
         private void bLoad_Click(object sender, EventArgs e)
 		{
             GetAnalyser();
-			AboutDialog.lb();
+			AboutDialog.ShowAboutDialog();
 		}
 
         /// <summary>
