@@ -146,7 +146,7 @@ namespace SqlCodeGuard.Addin
             // 
             // toolStripButton1
             // 
-            this.toolStripButton1.Image = ((System.Drawing.Image)(Resources2.le()));
+            this.toolStripButton1.Image = Resources2.GetAnalyzeAllImage();
             this.toolStripButton1.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.toolStripButton1.Name = "toolStripButton1";
             this.toolStripButton1.Size = new System.Drawing.Size(118, 22);

@@ -26,9 +26,9 @@ internal sealed partial class Resources2
     /// <summary>
     /// The Dependencies window's Analyze-all button.
     /// </summary>
-    internal static object le()
+    internal static global::System.Drawing.Image GetAnalyzeAllImage()
     {
-        return ResourceManager.GetObject("le", resourceCulture);
+        return (global::System.Drawing.Image)ResourceManager.GetObject("AnalyzeAll", resourceCulture);
     }
 
     /// <summary>
