@@ -19,13 +19,13 @@ namespace SqlCodeGuard.Addin
             this.lblStatus = new System.Windows.Forms.ToolStripLabel();
             this.ObjectTree = new System.Windows.Forms.TreeView();
             this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
-            this.tsmiFindSeleсted = new System.Windows.Forms.ToolStripMenuItem();
+            this.tsmiFindSelected = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator5 = new System.Windows.Forms.ToolStripSeparator();
             this.tsmiSelectReference = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator6 = new System.Windows.Forms.ToolStripSeparator();
-            this.аналиToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.exportToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.imageList1 = new System.Windows.Forms.ImageList(this.components);
-            this.toolStripButton1 = new System.Windows.Forms.ToolStripButton();
+            this.bAnalyzeAll = new System.Windows.Forms.ToolStripButton();
             this.bStop = new System.Windows.Forms.ToolStripButton();
             this.bAnalyze = new System.Windows.Forms.ToolStripButton();
             this.bLoad = new System.Windows.Forms.ToolStripButton();
@@ -36,7 +36,7 @@ namespace SqlCodeGuard.Addin
             // toolStrip
             // 
             this.toolStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripButton1,
+            this.bAnalyzeAll,
             this.toolStripSeparator1,
             this.bStop,
             this.toolStripSeparator2,
@@ -90,20 +90,20 @@ namespace SqlCodeGuard.Addin
             // contextMenuStrip1
             // 
             this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.tsmiFindSeleсted,
+            this.tsmiFindSelected,
             this.toolStripSeparator5,
             this.tsmiSelectReference,
             this.toolStripSeparator6,
-            this.аналиToolStripMenuItem});
+            this.exportToolStripMenuItem});
             this.contextMenuStrip1.Name = "contextMenuStrip1";
             this.contextMenuStrip1.Size = new System.Drawing.Size(171, 82);
             // 
-            // tsmiFindSeleсted
+            // tsmiFindSelected
             // 
-            this.tsmiFindSeleсted.Name = "tsmiFindSeleсted";
-            this.tsmiFindSeleсted.Size = new System.Drawing.Size(170, 22);
-            this.tsmiFindSeleсted.Text = "Find selected...";
-            this.tsmiFindSeleсted.Click += new System.EventHandler(this.tsmiFindSeleсted_Click);
+            this.tsmiFindSelected.Name = "tsmiFindSelected";
+            this.tsmiFindSelected.Size = new System.Drawing.Size(170, 22);
+            this.tsmiFindSelected.Text = "Find selected...";
+            this.tsmiFindSelected.Click += new System.EventHandler(this.tsmiFindSelected_Click);
             // 
             // toolStripSeparator5
             // 
@@ -122,12 +122,12 @@ namespace SqlCodeGuard.Addin
             this.toolStripSeparator6.Name = "toolStripSeparator6";
             this.toolStripSeparator6.Size = new System.Drawing.Size(167, 6);
             // 
-            // аналиToolStripMenuItem
+            // exportToolStripMenuItem
             // 
-            this.аналиToolStripMenuItem.Name = "аналиToolStripMenuItem";
-            this.аналиToolStripMenuItem.Size = new System.Drawing.Size(170, 22);
-            this.аналиToolStripMenuItem.Text = "Analyze";
-            this.аналиToolStripMenuItem.Click += new System.EventHandler(this.exportToolStripMenuItem_Click);
+            this.exportToolStripMenuItem.Name = "exportToolStripMenuItem";
+            this.exportToolStripMenuItem.Size = new System.Drawing.Size(170, 22);
+            this.exportToolStripMenuItem.Text = "Analyze";
+            this.exportToolStripMenuItem.Click += new System.EventHandler(this.exportToolStripMenuItem_Click);
             // 
             // imageList1
             // 
@@ -144,14 +144,14 @@ namespace SqlCodeGuard.Addin
             this.imageList1.Images.SetKeyName(8, "Sequence.ico");
             this.imageList1.Images.SetKeyName(9, "Trigger.ico");
             // 
-            // toolStripButton1
+            // bAnalyzeAll
             // 
-            this.toolStripButton1.Image = Resources2.GetAnalyzeAllImage();
-            this.toolStripButton1.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton1.Name = "toolStripButton1";
-            this.toolStripButton1.Size = new System.Drawing.Size(118, 22);
-            this.toolStripButton1.Text = "Analyze all objects";
-            this.toolStripButton1.Click += new System.EventHandler(this.toolStripButton1_Click);
+            this.bAnalyzeAll.Image = Resources2.GetAnalyzeAllImage();
+            this.bAnalyzeAll.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.bAnalyzeAll.Name = "bAnalyzeAll";
+            this.bAnalyzeAll.Size = new System.Drawing.Size(118, 22);
+            this.bAnalyzeAll.Text = "Analyze all objects";
+            this.bAnalyzeAll.Click += new System.EventHandler(this.bAnalyzeAll_Click);
             // 
             // bStop
             // 
@@ -223,14 +223,14 @@ namespace SqlCodeGuard.Addin
         private System.Windows.Forms.ToolStripButton bLoad;
         internal System.Windows.Forms.TreeView ObjectTree;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator4;
-        private System.Windows.Forms.ToolStripButton toolStripButton1;
+        private System.Windows.Forms.ToolStripButton bAnalyzeAll;
         private System.Windows.Forms.ImageList imageList1;
         private System.Windows.Forms.ToolStripLabel lblStatus;
         private System.Windows.Forms.ContextMenuStrip contextMenuStrip1;
-        private System.Windows.Forms.ToolStripMenuItem tsmiFindSeleсted;
+        private System.Windows.Forms.ToolStripMenuItem tsmiFindSelected;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator5;
         private System.Windows.Forms.ToolStripMenuItem tsmiSelectReference;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator6;
-        private System.Windows.Forms.ToolStripMenuItem аналиToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem exportToolStripMenuItem;
     }
 }

@@ -450,7 +450,7 @@ namespace SqlCodeGuard.Addin
                 ObjectTree.BeginUpdate();
 
             bAnalyze.Enabled = blockPackage;
-			toolStripButton1.Enabled = blockPackage;
+			bAnalyzeAll.Enabled = blockPackage;
             bStop.Enabled = !blockPackage;
             ObjectTree.Enabled = blockPackage;
             var node = ObjectTree.SelectedNode;
@@ -458,7 +458,7 @@ namespace SqlCodeGuard.Addin
 			{
 				// Find is enabled only at depth two or more, and Open only for a node that has a
 				// parent. Group nodes at the root therefore allow neither action.
-				tsmiFindSeleсted.Enabled = node.Parent != null && node.Parent.Parent != null;
+				tsmiFindSelected.Enabled = node.Parent != null && node.Parent.Parent != null;
 				tsmiSelectReference.Enabled = node.Parent != null;
 			}
 		}
@@ -595,7 +595,7 @@ namespace SqlCodeGuard.Addin
         /// </summary>
         /// <param name="sender">sender</param>
         /// <param name="e">args</param>
-        void tsmiFindSeleсted_Click(object sender, EventArgs e)
+        void tsmiFindSelected_Click(object sender, EventArgs e)
 		{
 			if (ObjectTree.SelectedNode != null && ObjectTree.SelectedNode.Tag is TreeViewNodeInfo)
 				SelectInTreeView((ObjectTree.SelectedNode.Tag as TreeViewNodeInfo).sqlmodule.Name.ThreePartName);
@@ -606,7 +606,7 @@ namespace SqlCodeGuard.Addin
         /// </summary>
         /// <param name="sender">sender</param>
         /// <param name="e">args</param>
-        private void toolStripButton1_Click(object sender, EventArgs e)
+        private void bAnalyzeAll_Click(object sender, EventArgs e)
         {
             ShellManager.StartDatabaseAnalysis();
         }
