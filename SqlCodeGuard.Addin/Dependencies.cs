@@ -33,8 +33,8 @@ namespace SqlCodeGuard.Addin
 		private TreeNode ndViews;
 		private TreeNode ndSequences;
 		private TreeNode ndTriggers;
-		private TreeNode _foref;
-		private bool blockPackage = true;
+		private TreeNode ndOuterObjects;
+		private bool isReady = true;
 		internal readonly SortedList<string, DatabaseObject> FakeObjects = new SortedList<string, DatabaseObject>(StringComparer.CurrentCultureIgnoreCase);
 
 		/// <summary>
@@ -173,11 +173,9 @@ namespace SqlCodeGuard.Addin
 					dbObject.ReferencedBy.Add(databaseObject.Name.ToString());
 					TreeNode tn = new TreeNode(databaseObject.Name.TwoPartName);
 					tn.ImageIndex = WinformsDatabaseObjectHelper.GetImageIndex(databaseObject);
-					TreeNode kk= tn;
-					TreeViewNodeInfo sqlmodule = new TreeViewNodeInfo(databaseObject);
-					kk.Tag = sqlmodule;
-					kk.SelectedImageIndex = kk.ImageIndex;
-					(dbObject.Tag as WinformsDatabaseObjectInfo).ReferencedByNode.Nodes.Add(kk);
+					tn.Tag = new TreeViewNodeInfo(databaseObject);
+					tn.SelectedImageIndex = tn.ImageIndex;
+					(dbObject.Tag as WinformsDatabaseObjectInfo).ReferencedByNode.Nodes.Add(tn);
 				}
 			}
 		}
@@ -190,33 +188,33 @@ namespace SqlCodeGuard.Addin
         /// <param name="objType">database object type</param>
 		private void AddOutFakeReference(TSqlObjectName objName, DatabaseObject sqlmodule, string objType)
 		{
-			DatabaseObject database;
+			DatabaseObject fakeObject;
 
             // A fake object is created once per name and then reused, so all references to the
             // same outer object share one node and one ReferencedBy list.
             if (!FakeObjects.ContainsKey(objName.ToString()))
             {
-                database = new DatabaseObject(new TSqlObjectName(string.Empty, objName.DatabaseName, objName.SchemaName, objName.ObjectName), objType, string.Empty, GetAnalyser().Database, true);
-                WinformsDatabaseObjectHelper.CreateTreeviewNodes(database);
-                FakeObjects.Add(string.Format(Strings.DependenciesView_AddOutFakeReference, objName), database);
+                fakeObject = new DatabaseObject(new TSqlObjectName(string.Empty, objName.DatabaseName, objName.SchemaName, objName.ObjectName), objType, string.Empty, GetAnalyser().Database, true);
+                WinformsDatabaseObjectHelper.CreateTreeviewNodes(fakeObject);
+                FakeObjects.Add(string.Format(Strings.DependenciesView_AddOutFakeReference, objName), fakeObject);
             }
             else
             {
-                database = FakeObjects[objName.ToString()];
+                fakeObject = FakeObjects[objName.ToString()];
             }
             // Для внешнего объекта - если его нет верхнем уровне дерева , то добавим
-			if (!_foref.Nodes.Contains(WinformsDatabaseObjectHelper.Node(database)))
+			if (!ndOuterObjects.Nodes.Contains(WinformsDatabaseObjectHelper.Node(fakeObject)))
             {
-                TreeNode tn = _foref.Nodes[_foref.Nodes.Add(WinformsDatabaseObjectHelper.Node(database))];
-				tn.ImageIndex = WinformsDatabaseObjectHelper.GetImageIndex(database);
+                TreeNode tn = ndOuterObjects.Nodes[ndOuterObjects.Nodes.Add(WinformsDatabaseObjectHelper.Node(fakeObject))];
+				tn.ImageIndex = WinformsDatabaseObjectHelper.GetImageIndex(fakeObject);
 				tn.SelectedImageIndex = tn.ImageIndex;
 			}
 
             //Для внешнего объекта - добавим в ReferencedBy текущий объект
-            if (!database.ReferencedBy.Contains(sqlmodule.Name.ToString()))
+            if (!fakeObject.ReferencedBy.Contains(sqlmodule.Name.ToString()))
             {
-                database.ReferencedBy.Add(sqlmodule.Name.ToString());
-                TreeNode tn = (database.Tag as WinformsDatabaseObjectInfo).ReferencedByNode.Nodes.Add(sqlmodule.Name.TwoPartName);
+                fakeObject.ReferencedBy.Add(sqlmodule.Name.ToString());
+                TreeNode tn = (fakeObject.Tag as WinformsDatabaseObjectInfo).ReferencedByNode.Nodes.Add(sqlmodule.Name.TwoPartName);
 				tn.ImageIndex = WinformsDatabaseObjectHelper.GetImageIndex(sqlmodule);
 				tn.SelectedImageIndex = tn.ImageIndex;
                 TreeViewNodeInfo info = new TreeViewNodeInfo(sqlmodule);
@@ -258,13 +256,13 @@ namespace SqlCodeGuard.Addin
 				ndSequences = ObjectTree.Nodes.Add(Strings.Dependencies_CommonSequencesGroupName);
 				ndTriggers = ObjectTree.Nodes.Add(Strings.Dependencies_CommonTriggersGroupName);
 				TreeNode ndOther = ObjectTree.Nodes.Add(Strings.Dependencies_CommonObjectsGroupName);
-				_foref = ObjectTree.Nodes.Add(Strings.Dependencies_CommonClarificationGroupName);
+				ndOuterObjects = ObjectTree.Nodes.Add(Strings.Dependencies_CommonClarificationGroupName);
 
 				int dbObjectPosition = 0;
 				// Copies into a SortedList, so the objects come out ordered by key within each
 				// group, whatever order Database.Objects holds.
-				SortedList<string, DatabaseObject> nautered = new SortedList<string, DatabaseObject>(GetAnalyser().Database.Objects);
-				foreach (DatabaseObject obj in nautered.Values)
+				SortedList<string, DatabaseObject> sortedObjects = new SortedList<string, DatabaseObject>(GetAnalyser().Database.Objects);
+				foreach (DatabaseObject obj in sortedObjects.Values)
 				{
 					switch (obj.Type)
 					{
@@ -305,8 +303,8 @@ namespace SqlCodeGuard.Addin
 					}
 				}
 
-				// Outer objects are added after the main loop. AddOuterObjectsToTree clears _foref
-				// first, so calling RebuildTree again does not duplicate them.
+				// Outer objects are added after the main loop. AddOuterObjectsToTree clears
+				// ndOuterObjects first, so calling RebuildTree again does not duplicate them.
 				AddOuterObjectsToTree();
 
 				// The Other and Triggers groups are removed when empty. The remaining groups
@@ -325,11 +323,11 @@ namespace SqlCodeGuard.Addin
 		/// </summary>
 		private void AddOuterObjectsToTree()
 		{
-			_foref.Nodes.Clear();
+			ndOuterObjects.Nodes.Clear();
 			// заполняем лист нового уровня
 			foreach (string s in FakeObjects.Keys)
 			{
-				_foref.Nodes.Add((FakeObjects[s].Tag as WinformsDatabaseObjectInfo).Node);
+				ndOuterObjects.Nodes.Add((FakeObjects[s].Tag as WinformsDatabaseObjectInfo).Node);
 			}
 		}
 
@@ -363,16 +361,16 @@ namespace SqlCodeGuard.Addin
 		/// <summary>
 		/// begin/end updating treeview
 		/// </summary>
-		/// <param name="sendLockDelegate">true to begin, false to end</param>
-		internal void SetTreeUpdating(bool sendLockDelegate)
+		/// <param name="beginUpdate">true to begin, false to end</param>
+		internal void SetTreeUpdating(bool beginUpdate)
 		{
 			if (this.InvokeRequired)
 			{
-				Invoke(new SetTreeUpdatingHandler(this.SetTreeUpdating), sendLockDelegate);
+				Invoke(new SetTreeUpdatingHandler(this.SetTreeUpdating), beginUpdate);
 				return;
 			}
 
-			if (sendLockDelegate)
+			if (beginUpdate)
 				ObjectTree.BeginUpdate();
 			else
 				ObjectTree.EndUpdate();
@@ -422,37 +420,37 @@ namespace SqlCodeGuard.Addin
 		/// <summary>
         /// set ready state of the ui
         /// </summary>
-        /// <param name="sendLockDelegate">true if ready</param>
-        internal void SetReady(bool sendLockDelegate)
+        /// <param name="ready">true if ready</param>
+        internal void SetReady(bool ready)
         {
             if (this.InvokeRequired)
             {
-                Invoke(new SetReadyHandler(this.SetReady), sendLockDelegate);
+                Invoke(new SetReadyHandler(this.SetReady), ready);
                 return;
             }
 
             // true means the window is idle. Run and Analyze-all are enabled, Stop is disabled and
             // the tree accepts input. false means analysis is running, and the reverse applies.
-            blockPackage = sendLockDelegate;
+            isReady = ready;
             SetUIEnabled();
         }
 
 		/// <summary>
-		/// update ui: if block not analyze, else analyze now
+		/// update ui: if ready not analyzing, else analyzing now
 		/// </summary>
         void SetUIEnabled()
         {
             // While analysis runs, tree drawing is suspended. It resumes when the window becomes
             // ready again.
-            if (blockPackage)
+            if (isReady)
 				ObjectTree.EndUpdate();
             else
                 ObjectTree.BeginUpdate();
 
-            bAnalyze.Enabled = blockPackage;
-			bAnalyzeAll.Enabled = blockPackage;
-            bStop.Enabled = !blockPackage;
-            ObjectTree.Enabled = blockPackage;
+            bAnalyze.Enabled = isReady;
+			bAnalyzeAll.Enabled = isReady;
+            bStop.Enabled = !isReady;
+            ObjectTree.Enabled = isReady;
             var node = ObjectTree.SelectedNode;
             if (node != null)
 			{
@@ -533,7 +531,7 @@ namespace SqlCodeGuard.Addin
 				{
 					foreach (DatabaseObject dbObject in new SortedList<string, DatabaseObject>(sqlmodule.References).Values)
 					{
-						int dept = 0;
+						int occurrences = 0;
 						TreeNode tnParent = e.Node.Parent;
 						while (tnParent != null)
 						{
@@ -542,21 +540,21 @@ namespace SqlCodeGuard.Addin
 							// as A→B→A can be expanded one more round and then stops instead of
 							// growing the tree without end.
 							if (tnParent.Tag != null && (tnParent.Tag as TreeViewNodeInfo).sqlmodule.Name.TwoPartName.Equals(dbObject.Name.TwoPartName, StringComparison.CurrentCultureIgnoreCase))
-								dept++;
+								occurrences++;
 
 							tnParent = tnParent.Parent;
 						}
-						if (dept <= 1)
+						if (occurrences <= 1)
 						{
-							TreeNode levelUp = e.Node.Nodes.Add(dbObject.Name.DatabaseName.Equals(GetAnalyser().Database.Name, StringComparison.CurrentCultureIgnoreCase) ? dbObject.Name.TwoPartName : dbObject.Name.ThreePartName);
-							levelUp.ImageIndex = WinformsDatabaseObjectHelper.GetImageIndex(dbObject);
-							levelUp.SelectedImageIndex = levelUp.ImageIndex;
+							TreeNode referenceNode = e.Node.Nodes.Add(dbObject.Name.DatabaseName.Equals(GetAnalyser().Database.Name, StringComparison.CurrentCultureIgnoreCase) ? dbObject.Name.TwoPartName : dbObject.Name.ThreePartName);
+							referenceNode.ImageIndex = WinformsDatabaseObjectHelper.GetImageIndex(dbObject);
+							referenceNode.SelectedImageIndex = referenceNode.ImageIndex;
 							// Each new child gets a placeholder node so the tree draws an expand
 							// arrow. The placeholder's info holds a null object, which the null
 							// check above turns into an early return.
-							TreeNode tn = levelUp.Nodes.Add(Strings.DependenciesView_BeforeExpand_LoadingReferencesPlaceHolder);
+							TreeNode tn = referenceNode.Nodes.Add(Strings.DependenciesView_BeforeExpand_LoadingReferencesPlaceHolder);
 							tn.Tag = new TreeViewNodeInfo((DatabaseObject)null);
-							levelUp.Tag = new TreeViewNodeInfo(dbObject);
+							referenceNode.Tag = new TreeViewNodeInfo(dbObject);
 						}
 					}
 				}
