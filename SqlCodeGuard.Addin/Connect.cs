@@ -75,7 +75,7 @@ namespace SqlCodeGuard.Addin
                 // both must be set before OnConnection runs, or the manager keeps their defaults.
                 this.Manager = new WindowManager(_applicationObject, _addInInstance);
                 Manager.dtehelper = dtehelper;
-                Manager.ssmSversion = SSMSVersion;
+                Manager.ssmsVersion = SSMSVersion;
 
                 // Commands are only created on Startup and UISetup; other connect modes only build
                 // the WindowManager, so the commands must already exist from an earlier run.

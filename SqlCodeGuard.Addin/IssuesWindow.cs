@@ -350,7 +350,7 @@ namespace SqlCodeGuard.Addin
 
         private void OnSelectIssuesClick(object sender, EventArgs e)
         {
-            EditorHost.SelectIssues2();
+            EditorHost.SelectIssues();
         }
 
         private void OnItemDoubleClick(object sender, EventArgs e)

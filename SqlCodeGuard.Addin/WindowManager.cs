@@ -33,7 +33,7 @@ namespace SqlCodeGuard.Addin
         /// <summary>
         /// SSMS version
         /// </summary>
-        public SSMSversionEnum ssmSversion = SSMSversionEnum.SSMSBase;
+        public SSMSversionEnum ssmsVersion = SSMSversionEnum.SSMSBase;
 
         /// <summary>
         /// Application object
@@ -154,7 +154,7 @@ namespace SqlCodeGuard.Addin
                 window.Visible = true;
                 
                 // Sizing and docking into the main frame are skipped for the SSMS2012 version.
-                if (ssmSversion != SSMSversionEnum.SSMS2012)
+                if (ssmsVersion != SSMSversionEnum.SSMS2012)
                 {
                     try
                     {
@@ -214,7 +214,7 @@ namespace SqlCodeGuard.Addin
                 window.IsFloating = false;
                 window.Caption = "Dependencies";
                 window.Visible = true;
-                if (ssmSversion != SSMSversionEnum.SSMS2012)
+                if (ssmsVersion != SSMSversionEnum.SSMS2012)
                 {
                     try
                     {
@@ -267,7 +267,7 @@ namespace SqlCodeGuard.Addin
                 window.IsFloating = false;
                 window.Caption = "Code Outline";
                 window.Visible = true;
-                if (ssmSversion != SSMSversionEnum.SSMS2012)
+                if (ssmsVersion != SSMSversionEnum.SSMS2012)
                 {
                     try
                     {
@@ -685,7 +685,7 @@ namespace SqlCodeGuard.Addin
             return active.Object(null) as TextDocument;
         }
 
-        internal void SelectIssues2()
+        internal void SelectIssues()
         {
             try
             {

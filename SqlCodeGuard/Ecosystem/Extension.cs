@@ -125,7 +125,7 @@ namespace SqlCodeGuard.Ecosystem
             windowManager.dtehelper = dtehelper;
             // SSMSVersion is not assigned in this class, so the manager receives whatever value it
             // holds when OnLoad runs.
-            windowManager.ssmSversion = SSMSVersion;
+            windowManager.ssmsVersion = SSMSVersion;
 
             if (_provider == null)
                 throw new ArgumentException();
