@@ -218,15 +218,15 @@ namespace SqlCodeGuard.Addin
             {
                 if (commandName == this.GetType().FullName + ".Reports.RunAll")
                 {
-                    status = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+                    status = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
                 }
                 else if (commandName == this.GetType().FullName + ".Reports.AboutWindow")
                 {
-                    status = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+                    status = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
                 }
                 else if (commandName == this.GetType().FullName + ".Reports.LoadToSmartCodeNavigator")
                 {
-                    status = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+                    status = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
                 }
             }
         }

@@ -553,7 +553,7 @@ namespace SqlCodeGuard.Addin
 							// arrow. The placeholder's info holds a null object, which the null
 							// check above turns into an early return.
 							TreeNode tn = referenceNode.Nodes.Add(Strings.DependenciesView_BeforeExpand_LoadingReferencesPlaceHolder);
-							tn.Tag = new TreeViewNodeInfo((DatabaseObject)null);
+							tn.Tag = new TreeViewNodeInfo(null);
 							referenceNode.Tag = new TreeViewNodeInfo(dbObject);
 						}
 					}

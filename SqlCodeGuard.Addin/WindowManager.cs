@@ -326,7 +326,7 @@ namespace SqlCodeGuard.Addin
                 if (doc != null)
                 {
                     GetIssuesWindow().ActiveDocument =
-                        ((_DTE) Dte.Application).ActiveDocument;
+                        Dte.Application.ActiveDocument;
 
                     TextPoint txtPoint = doc.StartPoint;
                     EditPoint edPoint = doc.CreateEditPoint(txtPoint);
@@ -432,7 +432,7 @@ namespace SqlCodeGuard.Addin
 
                 XNode node = null;
                 // Only the first matching node is used.
-                IEnumerable<XNode> iEnum = ((XNode)db.ParsedXml).GetAllNodesByName(nametoFind);
+                IEnumerable<XNode> iEnum = db.ParsedXml.GetAllNodesByName(nametoFind);
                 foreach (var iElm in iEnum)
                 {
                     node = iElm;
@@ -680,7 +680,7 @@ namespace SqlCodeGuard.Addin
         {
             // This returns null when there is no active document or the active document is not a
             // text document.
-            Document active = ((_DTE) Dte.Application).ActiveDocument;
+            Document active = Dte.Application.ActiveDocument;
             if (active == null) return null;
             return active.Object(null) as TextDocument;
         }
