@@ -140,8 +140,7 @@ namespace SqlCodeGuard.Addin
         {
             try
             {
-                DTE2 applicationObject = this._applicationObject;
-                EnvDTE.Events events = applicationObject.Events;
+                EnvDTE.Events events = this._applicationObject.Events;
                 winEvents = events.get_WindowEvents(null);
                 textEvents = events.get_TextEditorEvents(null);
                 taskEvents = events.get_TaskListEvents(string.Empty);

@@ -19,9 +19,7 @@ namespace SqlCodeGuard.Addin
         /// </summary>
         public static void CreateTreeviewNodes(DatabaseObject md)
         {
-            WinformsDatabaseObjectInfo tempResult = new WinformsDatabaseObjectInfo(md, GetImageIndex(md));
-
-            md.Tag = tempResult;
+            md.Tag = new WinformsDatabaseObjectInfo(md, GetImageIndex(md));
         }
 
         /// <summary>
