@@ -1,8 +1,3 @@
-using System.Threading;
-using SqlCodeGuard.Parser.XTree;
-using EnvDTE;
-using EnvDTE80;
-
 namespace SqlCodeGuard.Addin
 {
     using System.Collections.Generic;
