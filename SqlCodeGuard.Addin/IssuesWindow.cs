@@ -195,14 +195,14 @@ namespace SqlCodeGuard.Addin
                     return retVal;
                 case 2:
                     retVal = Compare(2, p1, p2);
-                    var reval2 = Compare(0, p1, p2);
+                    var nameOrder = Compare(0, p1, p2);
                     if (retVal == 0)
                     {
-                        if (reval2 == 0)
+                        if (nameOrder == 0)
                         {
                             return Compare(3, p1, p2);
                         }
-                        return reval2;
+                        return nameOrder;
                     }
                     return retVal;
                 case 3:
