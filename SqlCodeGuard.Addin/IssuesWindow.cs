@@ -35,7 +35,7 @@ namespace SqlCodeGuard.Addin
         /// OnAnalysisFinished sets it back to 2. For example, an issue on line 5 lands on line 7
         /// after a host-driven analysis, but on line 5 after RunAnalyze.
         /// </summary>
-        private int startLineForUnformarrableDocument = 2;
+        private int issueLineOffset = 2;
         private bool controlsEnabled = true;
         private int summarySortColumn;
         private bool showAnalysisType;
@@ -269,7 +269,7 @@ namespace SqlCodeGuard.Addin
         {
             SetStatus("Analyzing...", Color.Blue);
             showAnalysisType = false;
-            startLineForUnformarrableDocument = 0;
+            issueLineOffset = 0;
             bool exceedLimit;
             var modules = GetAnalyser().GetIssues(source, out exceedLimit);
             UpdateIssuesList(modules);
@@ -573,7 +573,7 @@ namespace SqlCodeGuard.Addin
             UpdateIssuesStatistic();
             SetControlsEnabled(true);
             showAnalysisType = true;
-            startLineForUnformarrableDocument = 2;
+            issueLineOffset = 2;
         }
 
         /// <summary>
@@ -644,7 +644,7 @@ namespace SqlCodeGuard.Addin
                         // make the editor window activate and select issue
                         ActiveDocument.Activate();
                         var ctd = (TextDocument)ActiveDocument.Object("TextDocument");
-                        ctd.Selection.MoveToDisplayColumn(issue.Line + startLineForUnformarrableDocument, issue.Column, false);
+                        ctd.Selection.MoveToDisplayColumn(issue.Line + issueLineOffset, issue.Column, false);
                     }
                 }
                 else
@@ -652,7 +652,7 @@ namespace SqlCodeGuard.Addin
                     var doc = EditorHost.OpenObjectDocument(issue.DatabaseObject);
 
                     var ctd = (TextDocument)doc.Object("TextDocument");
-                    ctd.Selection.MoveToDisplayColumn(issue.Line + startLineForUnformarrableDocument, issue.Column, false);
+                    ctd.Selection.MoveToDisplayColumn(issue.Line + issueLineOffset, issue.Column, false);
                 }
             }
             catch (Exception ex)
@@ -799,7 +799,7 @@ namespace SqlCodeGuard.Addin
         /// In summary mode listItems holds summary rows, so the Tag is a DatabaseObject. Without a
         /// selection the index throws and the catch ignores the click.
         /// </summary>
-        private void OnLVClick(object sender, MouseEventArgs e)
+        private void OnSummaryDoubleClick(object sender, MouseEventArgs e)
         {
             try
             {
@@ -961,7 +961,7 @@ namespace SqlCodeGuard.Addin
             EditorHost.CreateNewEditor(sb.ToString());
         }
 
-        private void OnFolderProperties(object sender, EventArgs e)
+        private void OnExportMenuClick(object sender, EventArgs e)
         {
 
         }
@@ -1094,7 +1094,7 @@ namespace SqlCodeGuard.Addin
         /// It concatenates the definition of every object with unparsed code, each followed by the
         /// same string-table text.
         /// </summary>
-        private void OnShowUnformarrable(object sender, EventArgs e)
+        private void OnShowUnparsed(object sender, EventArgs e)
         {
             if (!showAnalysisType)
             {
@@ -1105,18 +1105,18 @@ namespace SqlCodeGuard.Addin
             try
             {
                 var sb = new System.Text.StringBuilder();
-                var hasUnformarred = false;
+                var hasUnparsed = false;
                 foreach (var module in this.GetAnalyser().Database.Objects.Values)
                 {
                     if (module.HaveUnparsed)
                     {
                         sb.Append(module.Definition);
                         sb.AppendLine(StringTable.cd(-1594110146));
-                        hasUnformarred = true;
+                        hasUnparsed = true;
                     }
                 }
 
-                if (!hasUnformarred)
+                if (!hasUnparsed)
                 {
                     MessageBox.Show(StringTable.cd(-1594110199), StringTable.cd(-1594110168), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     return;
@@ -1282,7 +1282,7 @@ namespace SqlCodeGuard.Addin
             this.exportMenuItem.Name = StringTable.cd(-1594110404);
             this.exportMenuItem.Size = new Size(205, 22);
             this.exportMenuItem.Text = StringTable.cd(-1594110366);
-            this.exportMenuItem.Click += new EventHandler(this.OnFolderProperties);
+            this.exportMenuItem.Click += new EventHandler(this.OnExportMenuClick);
             // 
             // convertMenuItem
             // 
@@ -1315,7 +1315,7 @@ namespace SqlCodeGuard.Addin
             this.unparsedMenuItem.Name = StringTable.cd(-1594109478);
             this.unparsedMenuItem.Size = new Size(205, 22);
             this.unparsedMenuItem.Text = StringTable.cd(-1594109651);
-            this.unparsedMenuItem.Click += new EventHandler(this.OnShowUnformarrable);
+            this.unparsedMenuItem.Click += new EventHandler(this.OnShowUnparsed);
             // 
             // toolStrip
             // 
@@ -1346,7 +1346,7 @@ namespace SqlCodeGuard.Addin
             // 
             // cmdAnalyze
             // 
-            this.cmdAnalyze.Image = (Image)Resources2.bk();
+            this.cmdAnalyze.Image = Resources2.GetAnalyzeImage();
             this.cmdAnalyze.ImageTransparentColor = Color.Magenta;
             this.cmdAnalyze.Name = StringTable.cd(-1594109687);
             this.cmdAnalyze.Size = new Size(79, 22);
@@ -1525,7 +1525,7 @@ namespace SqlCodeGuard.Addin
             this.summaryListView.VirtualMode = true;
             this.summaryListView.ColumnClick += new ColumnClickEventHandler(this.OnSummaryColumnClick);
             this.summaryListView.RetrieveVirtualItem += new RetrieveVirtualItemEventHandler(this.summaryListView_RetrieveVirtualItem);
-            this.summaryListView.MouseDoubleClick += new MouseEventHandler(this.OnLVClick);
+            this.summaryListView.MouseDoubleClick += new MouseEventHandler(this.OnSummaryDoubleClick);
             // 
             // columnSummaryObject
             // 

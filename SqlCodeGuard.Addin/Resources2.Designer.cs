@@ -18,9 +18,9 @@ internal sealed partial class Resources2
     /// <summary>
     /// The Issues window's Analyze button.
     /// </summary>
-    internal static object bk()
+    internal static global::System.Drawing.Image GetAnalyzeImage()
     {
-        return ResourceManager.GetObject("bk", resourceCulture);
+        return (global::System.Drawing.Image)ResourceManager.GetObject("Analyze", resourceCulture);
     }
 
     /// <summary>
