@@ -14,9 +14,9 @@ internal sealed class SortItem: IComparable
 
   public int CompareTo(object obj)
   {
-    var analog = (SortItem)obj;
-    if (this.Cost == analog.Cost) return 0;
-    return this.Cost > analog.Cost ? -1 : 1;
+    var other = (SortItem)obj;
+    if (this.Cost == other.Cost) return 0;
+    return this.Cost > other.Cost ? -1 : 1;
   }
 }
 
@@ -61,13 +61,13 @@ internal sealed class SortItemComparer: IComparer<SortItem>
   {
     // Cost per unit of size, highest first; a zero size counts as 0 so no division by zero occurs.
     // Example: cost 30, size 10 gives 3.0.
-    var xUload = x.Size == 0 ? 0.0 : x.Cost * 1.0 / x.Size;
-    var yUload = y.Size == 0 ? 0.0 : y.Cost * 1.0 / y.Size; 
+    var xRatio = x.Size == 0 ? 0.0 : x.Cost * 1.0 / x.Size;
+    var yRatio = y.Size == 0 ? 0.0 : y.Cost * 1.0 / y.Size; 
     
-    if (xUload == yUload)
+    if (xRatio == yRatio)
       return 0;
 
-    if (xUload > yUload)
+    if (xRatio > yRatio)
       return -1;
 
     return 1;

@@ -387,7 +387,7 @@ namespace SqlCodeGuard.Addin
                 documents[db] = doc;
                 TextDocument txtDoc = (TextDocument) doc.Object(null);
                 EditPoint edpoint = txtDoc.EndPoint.CreateEditPoint();
-                string defEngText = db.ToSql();
+                string scriptText = db.ToSql();
 
                 // Parsing is done here only when needed, and the XML is cleared again below to
                 // free it.
@@ -441,10 +441,10 @@ namespace SqlCodeGuard.Addin
                     // only happens when the text is longer than offset + 6.
                     if (node != null)
                         if (node.Name == "sql_clause")
-                            if (defEngText.Length > node.SOURCE_BEGIN_OFFSET + 6)
-                                defEngText = defEngText.Substring(0, node.SOURCE_BEGIN_OFFSET) +
+                            if (scriptText.Length > node.SOURCE_BEGIN_OFFSET + 6)
+                                scriptText = scriptText.Substring(0, node.SOURCE_BEGIN_OFFSET) +
                                              "CREATE"
-                                             + defEngText.Substring(node.SOURCE_BEGIN_OFFSET + 6);
+                                             + scriptText.Substring(node.SOURCE_BEGIN_OFFSET + 6);
                 }
                 db.ClearXml();
 
@@ -452,7 +452,7 @@ namespace SqlCodeGuard.Addin
                 edpoint.Insert("-- " + db.Database.Name);
                 edpoint.Insert("\r\n");
                 edpoint.Insert("\r\n");
-                edpoint.Insert(defEngText);
+                edpoint.Insert(scriptText);
                 // The document is marked as saved so that closing it does not prompt the user.
                 doc.Saved = true;
             }
